@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Serializable so the event can be wired in the Inspector.
+/// </summary>
+[System.Serializable]
+public class EnemyConnected : UnityEvent
+{
+}
