@@ -177,7 +177,7 @@ public class APIManager : Singleton<APIManager>
 		Transaction(transaction.type, transaction.summ, transaction.purpose, transaction.location, transaction.task);
 
 	}
-	public void Transaction(int type, int summ, int purpose, int location, int task)
+	public void Transaction(int type, int summ, int purpose, int location = 0, int task = 0)
 	{
 		StartCoroutine(transaction(type, summ, purpose, location, task));
 	}

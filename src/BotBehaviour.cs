@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SocialPlatforms;
-using Photon.Pun;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -232,6 +232,24 @@ public class LocationsManager : Singleton<LocationsManager>
         });
     }
 
+    // Free unlock (the special offer): opens the location without a balance check or payment.
+    public void UnlockLocation(int locationId)
+    {
+        switch (locationId)
+        {
+            case 1: locationsUnlocked.location_1 = 1; break;
+            case 2: locationsUnlocked.location_2 = 1; break;
+            case 3: locationsUnlocked.location_3 = 1; break;
+            case 4: locationsUnlocked.location_4 = 1; break;
+            case 5: locationsUnlocked.location_5 = 1; break;
+        }
+        if (LocationUnlocked != null)
+        {
+            LocationUnlocked(locationId);
+        }
+        StartCoroutine(setLocation(APIManager.Instance.GetUserId(), locationId));
+    }
+
     public void UnlockLocation(int locationId, int cost)
     {
         if(locationId == 1)

@@ -8,8 +8,6 @@ using EasyMobile;
 using UnityEngine.SocialPlatforms;
 using Assets.Scripts.Photon.Structs;
 using UnityEngine.Networking;
-using UnityEngine.Purchasing;
-using Assets.Scripts.Photon.Enums;
 
 public class PhotonManager : PhotonSingleton<PhotonManager>
 {

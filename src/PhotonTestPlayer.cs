@@ -1,5 +1,4 @@
 using UnityEngine;
-using FixMath.NET;
 using TMPro;
 
 public class PhotonTestPlayer : Photon.MonoBehaviour, IPunObservable

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Purchasing;
 using EasyMobile;
 
 public class PurchasingManager : Singleton<PurchasingManager>

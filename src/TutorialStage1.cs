@@ -73,9 +73,9 @@ public class TutorialStage1 : MonoBehaviour {
     nolikComp.m_ScrewAnimator.speed = 0;
     simkaComp.m_CharacterAnimator.speed = 0;
     simkaComp.m_ScrewAnimator.speed = 0;
-    // left and peekout_left both use "peekout_left"; any other placer type leaves the character on
+    // standart and peekout_left both use "peekout_left"; any other placer type leaves the character on
     // the frozen mask frame.
-    if (nolik_place.placerType == CatchPlacer.PlacerType.left) {
+    if (nolik_place.placerType == CatchPlacer.PlacerType.standart) {
       nolikComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);
     } else if (nolik_place.placerType == CatchPlacer.PlacerType.peekout_left) {
       nolikComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);
@@ -85,7 +85,7 @@ public class TutorialStage1 : MonoBehaviour {
       nolikComp.m_CharacterAnimator.Play("peekout_up", 0, 0f);
     }
 
-    if (simka_place.placerType == CatchPlacer.PlacerType.left) {
+    if (simka_place.placerType == CatchPlacer.PlacerType.standart) {
       simkaComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);
     } else if (simka_place.placerType == CatchPlacer.PlacerType.peekout_left) {
       simkaComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);
@@ -144,7 +144,7 @@ public class TutorialStage1 : MonoBehaviour {
     simkaComp.m_ScrewAnimator.Play("mask", 0, 0f);
     simkaComp.m_CharacterAnimator.speed = 0;
     simkaComp.m_ScrewAnimator.speed = 0;
-    if (simka_place.placerType == CatchPlacer.PlacerType.left) {
+    if (simka_place.placerType == CatchPlacer.PlacerType.standart) {
       simkaComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);
     } else if (simka_place.placerType == CatchPlacer.PlacerType.peekout_left) {
       simkaComp.m_CharacterAnimator.Play("peekout_left", 0, 0f);

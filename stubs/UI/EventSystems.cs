@@ -1,0 +1,163 @@
+// Stand-in for Unity's UnityEngine.EventSystems (uGUI event system): UIBehaviour, the event data
+// classes, the pointer handler interfaces, EventTrigger and ExecuteEvents. There is no raycasting
+// event system here: the start delivers pointer events to an object with ExecuteEvents.Execute.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems
+{
+    /// <summary>Base of every UI component.</summary>
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        /// <summary>True while the component is enabled and its GameObject active in the hierarchy.</summary>
+        public virtual bool IsActive()
+        {
+            return enabled && gameObject.activeInHierarchy;
+        }
+    }
+
+    public class BaseEventData
+    {
+        public bool used { get; private set; }
+
+        public void Use()
+        {
+            used = true;
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        /// <summary>Screen position of the pointer.</summary>
+        public Vector2 position;
+    }
+
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerDownHandler : IEventSystemHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter = 0,
+        PointerExit = 1,
+        PointerDown = 2,
+        PointerUp = 3,
+        PointerClick = 4
+    }
+
+    /// <summary>Runs the callbacks of its entries when the matching pointer event reaches its object.</summary>
+    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    {
+        public class TriggerEvent : UnityEvent<BaseEventData>
+        {
+        }
+
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        [SerializeField]
+        private List<Entry> m_Delegates;
+
+        public List<Entry> triggers
+        {
+            get
+            {
+                if (m_Delegates == null)
+                {
+                    m_Delegates = new List<Entry>();
+                }
+                return m_Delegates;
+            }
+            set { m_Delegates = value; }
+        }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            // A copy, so a callback that adds entries does not break the loop.
+            foreach (Entry entry in triggers.ToArray())
+            {
+                if (entry.eventID == id && entry.callback != null)
+                {
+                    entry.callback.Invoke(eventData);
+                }
+            }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerDown, eventData);
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerUp, eventData);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerClick, eventData);
+        }
+    }
+
+    /// <summary>Sends an event to the handlers on one GameObject (what the event system does after its raycast).</summary>
+    public static class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+        public static readonly EventFunction<IPointerDownHandler> pointerDownHandler =
+            (handler, data) => handler.OnPointerDown(data as PointerEventData);
+
+        public static readonly EventFunction<IPointerUpHandler> pointerUpHandler =
+            (handler, data) => handler.OnPointerUp(data as PointerEventData);
+
+        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler =
+            (handler, data) => handler.OnPointerClick(data as PointerEventData);
+
+        /// <summary>
+        /// Calls functor on every enabled component of target that implements T; returns whether
+        /// any handler was found.
+        /// </summary>
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor)
+            where T : IEventSystemHandler
+        {
+            if (target == null || !target.activeInHierarchy)
+            {
+                return false;
+            }
+            bool handled = false;
+            foreach (Component component in target.GetComponents<Component>())
+            {
+                if (!(component is T))
+                {
+                    continue;
+                }
+                Behaviour behaviour = component as Behaviour;
+                if (behaviour != null && !behaviour.enabled)
+                {
+                    continue;
+                }
+                functor((T)(object)component, eventData);
+                handled = true;
+            }
+            return handled;
+        }
+    }
+}
