@@ -46,7 +46,7 @@ namespace Start
             RoomsListView rooms = View<RoomsListView>(viewsRoot);
             View<WaitingForGameView>(viewsRoot);
             GameResultView result = View<GameResultView>(viewsRoot);
-            View<MainRatingView>(viewsRoot);
+            MainRatingView rating = View<MainRatingView>(viewsRoot);
             View<RankProgressView>(viewsRoot);
             ShopView shop = View<ShopView>(viewsRoot);
             View<LocationSelectView>(viewsRoot);
@@ -82,6 +82,14 @@ namespace Start
             counter.m_Text = counter.gameObject.AddComponent<TextMeshProUGUI>();
             result.m_resultText2 = Add<TextMeshProUGUI>("ResultText", result);
             result.m_resultText2.gameObject.AddComponent<LocText>();
+            result.ratingItem0 = Row("Row1", result);
+            result.ratingItem1 = Row("Row2", result);
+            result.ratingItem2 = Row("Row3", result);
+            result.ratingItem3 = Row("Row4", result);
+            rating.uiRatingItem01 = Row("Row1", rating);
+            rating.uiRatingItem02 = Row("Row2", rating);
+            rating.uiRatingItem03 = Row("Row3", rating);
+            rating.uiRatingItem04 = Row("Row4", rating);
             GameObject roomItem = new GameObject("UIRoomListItem", typeof(RectTransform)).MarkAsPrefab();
             UIRoomListItem_001 item = roomItem.AddComponent<UIRoomListItem_001>();
             item.uiName = Add<TextMeshProUGUI>("Name", roomItem);
@@ -135,6 +143,24 @@ namespace Start
             T view = go.AddComponent<T>();
             ViewAnimation(go, moreClips);
             return view;
+        }
+
+        // A row of a rating table; its background takes the "local" colour on the player's own row.
+        static UIRatingItem Row(string name, Component parent)
+        {
+            UIRatingItem row = Add<UIRatingItem>(name, parent);
+            row.isLocalUserColorKey = "local";
+            row.colorSwitchableElements = new[]
+            {
+                new UIRatingItem.ColorSwitchableElement
+                {
+                    name = "background",
+                    defaultColor = Color.white,
+                    targetGraphic = row.gameObject.AddComponent<Image>(),
+                    colorKeys = new[] { new UIRatingItem.ColorSwitchableElement.ColorKey { key = "local", color = Color.yellow } },
+                },
+            };
+            return row;
         }
 
         // A text the player sees in the language of the settings (LocText).

@@ -487,7 +487,14 @@ public static class PhotonNetwork
     {
         if (c is IPunObservable observable)
         {
-            observable.OnPhotonSerializeView(stream, info);
+            try
+            {
+                observable.OnPhotonSerializeView(stream, info);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             return;
         }
         MethodInfo m = FindMethod(c.GetType(), "OnPhotonSerializeView", 2, false);
