@@ -30,7 +30,7 @@ namespace Start
         static void BuildMain()
         {
             Canvases ui = new Canvases();
-            GameObject canvas = Ui("Canvas", (Component)null);
+            GameObject canvas = Go("Canvas");
             BuildPopups(ui.popups, Ui("Popups", canvas));
             Animator waiting = Showing(Ui("WaitingView", canvas));
 
@@ -61,6 +61,9 @@ namespace Start
                 }
             }
 
+            // The game camera draws nothing behind the menus, everything during a round.
+            start.layerMaskEverything = ui.catchView.layerMaskEverything = -1;
+
             // The start screen: labels in three languages, the Photon indicators, the invite button.
             start.settingsView = ui.popups.settings;
             start.noInternetView = ui.popups.noInternet;
@@ -77,7 +80,6 @@ namespace Start
             training.startButton.gameObject.AddComponent<LocText>();
             randomOrFriend.noInternetView = ui.popups.noInternet;
             ui.catchView.enemyLeftView = ui.popups.enemyLeft;
-            ui.catchView.isInitialView = false;
             UICatchCounter counter = Add<UICatchCounter>("CatchCounter", ui.catchView);
             counter.m_Text = counter.gameObject.AddComponent<TextMeshProUGUI>();
             result.m_resultText2 = Add<TextMeshProUGUI>("ResultText", result);

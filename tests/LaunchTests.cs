@@ -8,7 +8,8 @@ public class LaunchTests
     public void LaunchPresentsTheStartScreenAndRegistersThePlayer()
     {
         GameHarness.Launch();
-        Assert.True(GameHarness.RunUntil(() => Server.StandInServer.State.GetUser(APIManager.Instance.GetUserId()) != null), GameHarness.Screen());
+        Assert.True(GameHarness.RunUntil(() => Server.StandInServer.State.GetUser(APIManager.Instance.GetUserId()) != null
+            && GameHarness.Screen().Contains("InfoBar/Balance: 10")), GameHarness.Screen());
         string screen = GameHarness.Screen();
         Assert.Contains("view StartScreenView", screen);
         Assert.Contains("InfoBar/PlayerName: " + APIManager.Instance.GetUserName(), screen);
