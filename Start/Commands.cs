@@ -3,6 +3,7 @@
 // wait, screen, quit; '#' comments and blank lines are skipped).
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -182,7 +183,8 @@ namespace Start
         static string Call(GameObject target, string member, string arg)
         {
             string what = "click " + TextScreen.PathOf(target) + "." + member + (arg == null ? "" : " " + arg);
-            Component[] components = target.GetComponents<Component>();
+            // The project's own components before the engine's (a view's Play before Animation.Play).
+            Component[] components = target.GetComponents<Component>().OrderBy(c => c == null || c.GetType().Assembly != typeof(IView).Assembly).ToArray();
 
             // A method first, preferring the overload that matches the presence of the argument.
             foreach (int wanted in arg == null ? new[] { 0, 1 } : new[] { 1 })

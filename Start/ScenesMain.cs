@@ -5,6 +5,7 @@
 // Only what differs from Placeholders' defaults is written here.
 using System.Reflection;
 using Assets.Scripts.Photon.Structs;
+using MagneticScrollView;
 using P7.CanvasFlow;
 using TMPro;
 using UnityEngine;
@@ -70,11 +71,26 @@ namespace Start
             Label(start, "TrainingButton", "Тренировка", "Training", "训练");
             Label(start, "CompeteButton", "Соревнование", "Compete", "比赛");
             Label(start, "InviteButton", "Пригласить друга", "Invite a friend", "邀请朋友");
-            Add<PhotonIndicatorManager>("PhotonIndicator", start).targets = new Graphic[] { Add<Image>("Lamp", start) };
+            PhotonIndicatorManager lamp = Add<PhotonIndicatorManager>("PhotonIndicator", start);
+            lamp.targets = new Graphic[] { Add<Image>("Lamp", start) };
+            lamp.connected = Color.green;
+            lamp.disconnected = Color.red;
             PhotonPlayersCountOutput players = Add<PhotonPlayersCountOutput>("PlayersOnline", start);
             players.all = players.gameObject.AddComponent<TextMeshProUGUI>();
             start.inviteFriendButton = Ui("InviteFriendButton", start, false);
             LoopAnimator(start.inviteFriendButton);
+            Label(start.inviteFriendButton.transform, "Text", "Пригласи друга: подарок", "Invite a friend: a gift", "邀请朋友：礼物");
+            // The location carousel of the start screen's location-select mode: a card per location;
+            // its selection calls StartScreenView.onLocationChange.
+            MagneticScrollRect carousel = Add<MagneticScrollRect>("LocationCarousel", start);
+            carousel.onSelectionChange.AddListener((UnityEngine.Events.UnityAction<GameObject>)System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<GameObject>), start, "onLocationChange"));
+            for (int i = 0; i < 5; i++)
+            {
+                UILocationSelectItem card = Add<UILocationSelectItem>("Card" + Scenarios[i].LocationId, carousel);
+                card.apiId = Scenarios[i].LocationId;
+                card.locationName = Scenarios[i].Name;
+                card.scrollView = carousel;
+            }
 
             training.startButton = Ui("StartButton", training).AddComponent<Text>();
             training.startButton.gameObject.AddComponent<LocText>();
@@ -104,9 +120,10 @@ namespace Start
             shop.noMoneyView = ui.popups.noMoney;
             shop.waitingView = waiting;
             shop.uiLocationItems = new UILocationShopItem[5];
+            shop.locationsList = Add<MagneticScrollRect>("Locations", shop);
             for (int i = 0; i < 5; i++)
             {
-                UILocationShopItem loc = Add<UILocationShopItem>("Location" + (i + 1), shop);
+                UILocationShopItem loc = Add<UILocationShopItem>("Location" + (i + 1), shop.locationsList);
                 loc.apiId = i + 1;
                 loc.lockImage = Add<Image>("Lock", loc);
                 LoopAnimator(loc.lockImage.gameObject);

@@ -1,6 +1,7 @@
 // The display of the start program: what the phone's screen shows, as text (the `screen` command).
-// It lists the presented views, the shown popups and panels, the active texts by object path and the
-// screen point of each visible catchable character, so that `tap x y` can catch it.
+// It lists the presented views, the shown popups and panels, the texts by object path (of objects whose
+// views, popups and panels are all shown) and, while the catch camera draws, the screen point of each
+// visible catchable character, so that `tap x y` can catch it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -99,6 +100,10 @@ namespace Start
 
             foreach (GameObject gameObject in ActiveObjects())
             {
+                if (!Shown(gameObject))
+                {
+                    continue;
+                }
                 IView view = gameObject.GetComponent<IView>();
                 if (view != null && view.IsPresented)
                 {
@@ -135,6 +140,11 @@ namespace Start
                 {
                     views.AppendLine("stars " + PathOf(gameObject) + ": " + stars.mask.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) + " filled");
                 }
+                PhotonIndicatorManager lamp = gameObject.GetComponent<PhotonIndicatorManager>();
+                if (lamp != null && lamp.targets.Length > 0)
+                {
+                    views.AppendLine("photon " + (lamp.targets[0].color == lamp.connected ? "connected" : "disconnected"));
+                }
 
                 string text = TextOf(gameObject);
                 if (!string.IsNullOrEmpty(text))
@@ -157,6 +167,27 @@ namespace Start
 
             return "--- screen at " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s\n"
                 + views + texts + characters + "---";
+        }
+
+        /// <summary>
+        /// Whether the object and every view, popup and panel above it are shown (a view presented, a
+        /// popup's IsShow on, a panel's animator bool "show" on where its controller uses one).
+        /// </summary>
+        static bool Shown(GameObject gameObject)
+        {
+            for (Transform t = gameObject.transform; t != null; t = t.parent)
+            {
+                IView view = t.GetComponent<IView>();
+                NoInternetView popup = t.GetComponent<NoInternetView>();
+                Animator animator = t.GetComponent<Animator>();
+                AnimatorController c = animator == null ? null : animator.runtimeAnimatorController as AnimatorController;
+                if ((view != null && !view.IsPresented) || (popup != null && !popup.IsShow) || (c != null && !animator.GetBool("show")
+                    && c.states.Exists(s => s.transitions.Exists(k => k.conditions.Exists(d => d.parameter == "show")))))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -218,6 +249,11 @@ namespace Start
             {
                 return "[" + input.text + "]";
             }
+            RawImage image = gameObject.GetComponent<RawImage>();
+            if (image != null && image.enabled && image.texture != null)
+            {
+                return "image " + image.texture.name;
+            }
             return null;
         }
 
@@ -235,14 +271,15 @@ namespace Start
         }
 
         /// <summary>
-        /// A character can be caught when its collider is on and it lies in front of the camera, inside the screen.
+        /// A character can be caught when its collider is on, the camera draws (its cullingMask is 0 behind
+        /// the menus) and it lies in front of the camera, inside the screen.
         /// </summary>
         public static bool Visible(CatchItem item, Camera camera, out int x, out int y)
         {
             x = 0;
             y = 0;
             BoxCollider collider = item.GetComponent<BoxCollider>();
-            if (collider == null || !collider.enabled)
+            if (collider == null || !collider.enabled || camera.cullingMask == 0)
             {
                 return false;
             }
