@@ -54,6 +54,23 @@ namespace Start
             return Animate(go, c);
         }
 
+        // The info bar's reward message: the trigger "open" shows it, "close" hides it (its clips set
+        // "show" through SetAnimatorBool).
+        static Animator RewardAnimator(GameObject go)
+        {
+            go.AddComponent<SetAnimatorBool>();
+            AnimatorController c = new AnimatorController("reward");
+            AnimatorState closed = c.AddState("closed");
+            AnimatorState open = State(c, "open", Fade);
+            open.Clip().AddEvent(0f, "SetTrue", "show");
+            AnimatorState close = State(c, "close", Fade);
+            close.Clip().AddEvent(0f, "SetFalse", "show");
+            c.AddAnyStateTransition(open).OnTrigger("open");
+            c.AddAnyStateTransition(close).OnTrigger("close");
+            close.AddTransition(closed).WhenBool("show", false);
+            return Animate(go, c);
+        }
+
         // A tutorial slide: TutorialCanvas' show and close events around the bool "show".
         static Animator TutorialCanvasAnimator(GameObject go)
         {

@@ -65,14 +65,16 @@ namespace Start
             // The game camera draws nothing behind the menus, everything during a round.
             start.layerMaskEverything = ui.catchView.layerMaskEverything = -1;
 
-            // The start screen: labels in three languages, the Photon indicators, the invite button.
+            // The start screen: labels in three languages, the players online, the invite button.
             start.settingsView = ui.popups.settings;
             start.noInternetView = ui.popups.noInternet;
             Label(start, "TrainingButton", "Тренировка", "Training", "训练");
             Label(start, "CompeteButton", "Соревнование", "Compete", "比赛");
             Label(start, "InviteButton", "Пригласить друга", "Invite a friend", "邀请朋友");
-            PhotonIndicatorManager lamp = Add<PhotonIndicatorManager>("PhotonIndicator", start);
-            lamp.targets = new Graphic[] { Add<Image>("Lamp", start) };
+            Add<Image>("Logo", start).gameObject.AddComponent<LocImg>();
+            // The Photon lamp over every view (the start screen itself always leaves the network).
+            PhotonIndicatorManager lamp = Add<PhotonIndicatorManager>("PhotonIndicator", canvas);
+            lamp.targets = new Graphic[] { Add<Image>("Lamp", lamp) };
             lamp.connected = Color.green;
             lamp.disconnected = Color.red;
             PhotonPlayersCountOutput players = Add<PhotonPlayersCountOutput>("PlayersOnline", start);
@@ -192,6 +194,14 @@ namespace Start
             loc.ch = ch;
         }
 
+        // A check mark (a selected option, a finished task).
+        static GameObject Mark(string name, Component parent)
+        {
+            TextMeshProUGUI mark = Add<TextMeshProUGUI>(name, parent);
+            mark.text = "✓";
+            return mark.gameObject;
+        }
+
         static void Product<T>(Component parent, string name, string product) where T : Component
         {
             T p = Add<T>(name, parent);
@@ -209,6 +219,12 @@ namespace Start
             }
             p.settings.isSettings = true;
             p.settings.version = Add<Text>("Version", p.settings);
+            p.settings.rusSelect = Mark("Russian", p.settings);
+            p.settings.engSelect = Mark("English", p.settings);
+            p.settings.chnSelect = Mark("Chinese", p.settings);
+            p.settings.controlTypes = Ui("ControlType", p.settings);
+            p.settings.controlTypeGyro = Mark("Gyroscope", p.settings.controlTypes.transform);
+            p.settings.controlTypeTouch = Mark("Touch", p.settings.controlTypes.transform);
             p.buyLocation.isLocationBuy = true;
             p.buyLocation.buyLocationTxt = Add<TextMeshProUGUI>("Cost", p.buyLocation);
             p.buyLocation.buyLocationTxt.gameObject.AddComponent<LocText>();
@@ -226,6 +242,11 @@ namespace Start
             bar.p1 = BatteryAnimator(Ui("Glasses", bar));
             bar.p2 = BatteryAnimator(Ui("Indicators", bar));
             bar.playerStars = Add<StarsPanel>("Stars", bar);
+            GameObject reward = Ui("RewardMessage", bar);
+            bar.messageRewardAnimator = RewardAnimator(reward);
+            bar.messageRewardText = Add<TextMeshProUGUI>("Text", reward);
+            bar.messageRewardText.gameObject.AddComponent<LocText>();
+            bar.messageRewardCoins = Add<TextMeshProUGUI>("Coins", reward);
             bar.noGadgetsView = ui.popups.noGadgets;
             bar.shopStoryboard = shopStoryboard;
 
@@ -305,6 +326,8 @@ namespace Start
             card.descr.gameObject.AddComponent<LocText>();
             card.progressValue = Add<TextMeshProUGUI>("Progress", card);
             card.reward = Add<TextMeshProUGUI>("Reward", card);
+            card.checkmark = Mark("Done", card);
+            card.starsPanel = Add<StarsPanel>("Stars", card);
             return card;
         }
 

@@ -66,6 +66,7 @@ public class RankProgressView : MonoBehaviour, IView
     public void OnPresented()
     {
         isPresented = true;
+        StartCoroutine(progressAnimation());
     }
 
     public void OnPresent()
