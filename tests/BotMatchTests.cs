@@ -74,7 +74,7 @@ public class BotMatchTests
         // The rows: the top two, then the player's place and the one below (or the last two).
         int place = State.AllUsers().OrderByDescending(u => u.totalScore).ToList().FindIndex(u => u.user_id == me.user_id) + 1;
         Assert.Equal(("1", "Anna", "2"), (Row(1, "place"), Row(1, "_playerName"), Row(2, "place")));
-        Assert.Contains(Enumerable.Range(3, 2), i => Row(i, "place") == place.ToString() && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "3");
+        Assert.True(Enumerable.Range(3, 2).Any(i => Row(i, "place") == place.ToString() && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "3"), GameHarness.Screen() + place + string.Join(",", State.AllUsers().Select(u => u.nickName + u.totalScore)));
     }
 
     [Fact]

@@ -51,11 +51,11 @@ public class TasksRatingSettingsTests
         Assert.True(H.RunUntil(() => H.Presented("LocalTrainingView")), H.Screen());
         H.Do("click LocalTrainingView.Exit");
         Until("RewardMessage/Coins: 5");
+        Until("InfoBar/TasksActive: 2");
         string screen = H.Screen();
         Assert.Contains("panel RewardMessage", screen);
         Assert.Contains("RewardMessage/Text: task completed!", screen);
         Assert.Contains("InfoBar/Balance: 15", screen);
-        Assert.Contains("InfoBar/TasksActive: 2", screen);
         H.Do("click TasksView.Show");
         Until("LowTask/Done: ✓");
         Assert.DoesNotContain("LowTask/Progress", H.Screen());
