@@ -106,6 +106,7 @@ namespace Start
             result.ratingItem1 = Row("Row2", result);
             result.ratingItem2 = Row("Row3", result);
             result.ratingItem3 = Row("Row4", result);
+            result.starsPanel = Add<StarsPanel>("Stars", result);
             rating.uiRatingItem01 = Row("Row1", rating);
             rating.uiRatingItem02 = Row("Row2", rating);
             rating.uiRatingItem03 = Row("Row3", rating);
@@ -171,6 +172,7 @@ namespace Start
         {
             UIRatingItem row = Add<UIRatingItem>(name, parent);
             row.isLocalUserColorKey = "local";
+            row.starsPanel = Add<StarsPanel>("Stars", row);
             row.colorSwitchableElements = new[]
             {
                 new UIRatingItem.ColorSwitchableElement

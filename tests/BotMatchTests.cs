@@ -8,8 +8,6 @@ using Xunit;
 [Collection("engine")]
 public class BotMatchTests
 {
-    const string Result = "GameResultView/";
-
     static ServerState State => StandInServer.State;
 
     static string Text(string path)
@@ -33,11 +31,11 @@ public class BotMatchTests
         Assert.True(GameHarness.RunUntil(() => RankManager.Instance.rankTable[0].config?.match_time == 60 && bot.botId != null));
         Assert.Equal(new Vector2(4, 6), bot.timeToWait);
         Assert.Equal(new Vector2(6, 10), bot.timeToCatch);
-        Server.UserInfo before = State.GetUser(bot.botId).Copy();
         GameHarness.Do("click StartScreenView.Compete");
         GameHarness.Do("wait 1");
         GameHarness.Do("click RandomOrFriendView.Random");
         Assert.True(GameHarness.RunUntil(() => bot.isInitialized), GameHarness.Screen());
+        Server.UserInfo before = State.GetUser(bot.botId).Copy();
         Assert.Equal(bot.botName, Text("WaitingForGameView/_enemyText"));
         Assert.Null(PhotonNetwork.room);
         Assert.True(GameHarness.RunUntil(() => GameHarness.Presented("CatchView"), 10));
@@ -54,8 +52,8 @@ public class BotMatchTests
         Assert.True(GameHarness.RunUntil(() => GameHarness.Presented("GameResultView") && Row(4, "place") != null), GameHarness.Screen());
         GameHarness.Do("wait 3");
         Assert.False(bot.isInitialized);
-        Assert.Equal(CatchManager.Instance.CatchCount + " - " + bot.catchCount, Text(Result + "m_resultText"));
-        Assert.Equal(bot.botName, Text(Result + "m_enemyText"));
+        Assert.Equal(CatchManager.Instance.CatchCount + " - " + bot.catchCount, Text("GameResultView/m_resultText"));
+        Assert.Equal(bot.botName, Text("GameResultView/m_enemyText"));
         Assert.Equal(before.catchedFixies + bot.catchCount, State.GetUser(bot.botId).catchedFixies);
         Assert.Empty(EngineLoop.Exceptions);
         return before;
@@ -66,15 +64,18 @@ public class BotMatchTests
     {
         Server.UserInfo botBefore = PlayBotMatch(true);
         Assert.True(CatchManager.Instance.CatchCount > CatchManager.Instance.lastEnemyScore);
-        Assert.Equal(("you won!", "+3"), (Text(Result + "ResultText"), Text(Result + "addPoints")));
+        Assert.Equal(("you won!", "+3"), (Text("GameResultView/ResultText"), Text("GameResultView/addPoints")));
         Server.UserInfo me = State.GetUser(APIManager.Instance.GetUserId());
         Assert.Equal((1, 0, 3), (me.wins, me.defeats, me.totalScore));
         Server.UserInfo bot = State.GetUser(botBefore.user_id);
         Assert.Equal((botBefore.defeats + 1, botBefore.wins), (bot.defeats, bot.wins));
-        // The rows: the top two, then the player's place and the one below (or the last two).
-        int place = State.AllUsers().OrderByDescending(u => u.totalScore).ToList().FindIndex(u => u.user_id == me.user_id) + 1;
+        // The rows: the top two, then the player's place and the one below (or the last two). The bot's
+        // result may reach the server after the list was read, so either order of the two counts.
+        int Place(int botScore) => State.AllUsers().OrderByDescending(u => u.user_id == bot.user_id ? botScore : u.totalScore)
+            .ToList().FindIndex(u => u.user_id == me.user_id) + 1;
         Assert.Equal(("1", "Anna", "2"), (Row(1, "place"), Row(1, "_playerName"), Row(2, "place")));
-        Assert.True(Enumerable.Range(3, 2).Any(i => Row(i, "place") == place.ToString() && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "3"), GameHarness.Screen() + place + string.Join(",", State.AllUsers().Select(u => u.nickName + u.totalScore)));
+        Assert.Contains(Enumerable.Range(3, 2), i => (Row(i, "place") == Place(bot.totalScore) + "" || Row(i, "place") == Place(botBefore.totalScore) + "")
+            && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "3");
     }
 
     [Fact]
@@ -82,7 +83,7 @@ public class BotMatchTests
     {
         Server.UserInfo botBefore = PlayBotMatch(false);
         Assert.Equal(0, CatchManager.Instance.CatchCount);
-        Assert.Equal(("you lose!", "0"), (Text(Result + "ResultText"), Text(Result + "addPoints")));
+        Assert.Equal(("you lose!", "0"), (Text("GameResultView/ResultText"), Text("GameResultView/addPoints")));
         Server.UserInfo me = State.GetUser(APIManager.Instance.GetUserId());
         Assert.Equal((0, 1, 0), (me.wins, me.defeats, me.totalScore));
         Server.UserInfo bot = State.GetUser(botBefore.user_id);

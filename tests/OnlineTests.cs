@@ -95,8 +95,8 @@ public class OnlineTests
         a.Do("click RandomOrFriendView.Random");
         a.Await("view WaitingForGameView");
         b.Do("click RandomOrFriendView.Random");
-        Assert.Contains("_enemyName: " + a.Name, b.Await("view CatchView"));
-        a.Await("view CatchView");
+        b.Await("_enemyName: " + a.Name);
+        a.Await("_enemyName: " + b.Name);
         // b catches once (turning the camera while no character is in sight); a sees the score by the stream.
         string s = b.Await("view");
         for (int i = 0; i < 40 && !s.Contains("CatchCounter: 1"); i++, s = b.Await("view"))
@@ -135,8 +135,8 @@ public class OnlineTests
         {
             b.Do("click PlayWithFriendKeyboardView.InputCharacter " + c);
         }
-        Assert.Contains("_enemyText: " + a.Name, b.Await("view WaitingForGameView"));
-        Assert.Contains("_enemyText: " + b.Name, a.Await("timerText"));
+        b.Await("_enemyText: " + a.Name);
+        a.Await("_enemyText: " + b.Name);
         a.Await("view CatchView");
     }
 }
