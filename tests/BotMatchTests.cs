@@ -54,6 +54,7 @@ public class BotMatchTests
         Assert.False(bot.isInitialized);
         Assert.Equal(CatchManager.Instance.CatchCount + " - " + bot.catchCount, Text("GameResultView/m_resultText"));
         Assert.Equal(bot.botName, Text("GameResultView/m_enemyText"));
+        Assert.Contains("stars Canvas/Views/GameResultView/Stars: 0.20 filled", GameHarness.Screen());
         Assert.Equal(before.catchedFixies + bot.catchCount, State.GetUser(bot.botId).catchedFixies);
         Assert.Empty(EngineLoop.Exceptions);
         return before;
