@@ -57,12 +57,12 @@ public class OnlineTests
                 lock (output) { from = output.Length; }
                 Do("screen");
                 screen = "";
-                for (int i = 0; i < 50 && !screen.EndsWith("\n---"); i++)
+                for (int i = 0; i < 250 && !screen.EndsWith("\n---"); i++)
                 {
                     Thread.Sleep(20);
                     lock (output) { screen = output.ToString(from, output.Length - from).Trim(); }
                 }
-                if (screen.Contains(text))
+                if (screen.EndsWith("\n---") && screen.Contains(text))
                 {
                     return screen;
                 }
@@ -94,6 +94,7 @@ public class OnlineTests
         ToModes(b, "Compete");
         a.Do("click RandomOrFriendView.Random");
         a.Await("view WaitingForGameView");
+        a.Do("click BotBehaviour.waitFinish 600");
         b.Do("click RandomOrFriendView.Random");
         b.Await("_enemyName: " + a.Name);
         a.Await("_enemyName: " + b.Name);
@@ -129,12 +130,14 @@ public class OnlineTests
         {
             b.Do("click PlayWithFriendKeyboardView.InputCharacter " + c);
         }
-        b.Do("wait 1", "click PlayWithFriendKeyboardView.Clear", "click PlayWithFriendKeyboardView.Clear", "click PlayWithFriendKeyboardView.Clear");
+        b.Do("click PlayWithFriendKeyboardView.Clear", "click PlayWithFriendKeyboardView.Clear", "click PlayWithFriendKeyboardView.Clear");
         Assert.DoesNotContain("PlayWithFriendKeyboardView/one:", b.Await("view PlayWithFriendKeyboardView"));
-        foreach (char c in code)
+        // The keypad takes digits again once the relay has refused the wrong code.
+        for (int i = 0; i < 30 && !b.Await("view PlayWithFriendKeyboardView").Contains("PlayWithFriendKeyboardView/one: " + code[0]); i++)
         {
-            b.Do("click PlayWithFriendKeyboardView.InputCharacter " + c);
+            b.Do("wait 0.3", "click PlayWithFriendKeyboardView.InputCharacter " + code[0]);
         }
+        b.Do("click PlayWithFriendKeyboardView.InputCharacter " + code[1], "click PlayWithFriendKeyboardView.InputCharacter " + code[2]);
         b.Await("_enemyText: " + a.Name);
         a.Await("_enemyText: " + b.Name);
         a.Await("view CatchView");

@@ -66,12 +66,12 @@ public class ShopTests
         SetBalance(35);
         H.Do("click noMoneyView.IsShow false");
         H.Do("click buyLocationView.BuyLocation");
-        Assert.True(H.RunUntil(() => Owned.location_2 == 1 && H.Screen().Contains("ShopViewController/Balance: 5")), H.Screen());
+        Assert.True(H.RunUntil(() => Owned.location_2 == 1 && H.Screen().Contains("ShopViewController/Balance: 5")
+            && Server.StandInServer.State.Transactions.ToArray().Any(t => t.user_id == User.user_id && t.purpose == 5 && t.location == 2 && t.summ == 30)), H.Screen());
         Assert.Equal(5, User.balance);
         Assert.Contains("InfoBar/Balance: 5", H.Screen());
         Assert.False(Global.noMoneyView.IsShow);
         Assert.True(LocationsManager.Instance.GetIsUnlocked(2));
-        Assert.Contains(Server.StandInServer.State.Transactions, t => t.user_id == User.user_id && t.purpose == 5 && t.location == 2 && t.summ == 30);
     }
 
     [Fact]
@@ -99,13 +99,11 @@ public class ShopTests
         Start(false);
         InAppPurchasing.TestMarkOwned("Выгодное предложение");
         H.Do("click PurchasingManager.PurchaseWithId com.cylezo.world.fixieshide.special_offer");
-        Assert.True(H.RunUntil(() => Owned.location_5 == 1), H.Screen());
-        Server.UserLocations owned = Owned;
-        Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { owned.location_1, owned.location_2, owned.location_3, owned.location_4, owned.location_5 });
+        Assert.True(H.RunUntil(() => Owned is var o && new[] { o.location_1, o.location_2, o.location_3, o.location_4, o.location_5 }.All(l => l == 1)
+            && Server.StandInServer.State.Transactions.ToArray().Any(t => t.user_id == User.user_id && t.purpose == 10)), H.Screen());
         Assert.Equal(10, User.balance);
         Assert.True(PurchasingManager.Instance.IsSpecialOfferPurchased());
         Assert.All(Object.FindObjectOfType<LocationSelectView2>().locations, l => Assert.False(l.IsLocked));
-        Assert.Contains(Server.StandInServer.State.Transactions, t => t.user_id == User.user_id && t.purpose == 10);
     }
 
     [Fact]
@@ -116,8 +114,8 @@ public class ShopTests
         H.Do("click ViewsManager.PresentView ShopView");
         Assert.True(H.RunUntil(() => H.Presented("ShopView")));
         H.Do("click ShopView.ShowAds");
-        Assert.True(H.RunUntil(() => User.balance == 12 && H.Screen().Contains("InfoBar/Balance: 12") && H.Screen().Contains("InfoBar/Glasses: 2")), H.Screen());
-        Assert.Contains(Server.StandInServer.State.Transactions, t => t.user_id == User.user_id && t.purpose == 2 && t.summ == 2);
+        Assert.True(H.RunUntil(() => User.balance == 12 && H.Screen().Contains("InfoBar/Balance: 12") && H.Screen().Contains("InfoBar/Glasses: 2")
+            && Server.StandInServer.State.Transactions.ToArray().Any(t => t.user_id == User.user_id && t.purpose == 2 && t.summ == 2)), H.Screen());
         H.Do("click ShopView.chargeP1");
         Assert.True(Global.buyBatteryView.IsShow && Global.buyBatteryView.buyP1.activeSelf && !Global.buyBatteryView.buyP2.activeSelf);
         H.Do("click ShopView.ChargeP1");

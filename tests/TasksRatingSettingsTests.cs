@@ -12,9 +12,9 @@ public class TasksRatingSettingsTests
 {
     static Server.ServerState State => Server.StandInServer.State;
 
-    static void Until(string text)
+    static void Until(params string[] texts)
     {
-        Assert.True(H.RunUntil(() => H.Screen().Contains(text)), H.Screen());
+        Assert.True(H.RunUntil(() => texts.All(H.Screen().Contains)), H.Screen());
     }
 
     // The player's own records of the three first tasks (one per complexity), made before the game asks.
@@ -44,18 +44,13 @@ public class TasksRatingSettingsTests
         Assert.True(H.RunUntil(() => H.Presented("LocalTrainingView")), H.Screen());
         H.Do("click LocalTrainingView.Play");
         Assert.True(H.RunUntil(() => H.Presented("CatchView")), H.Screen());
-        Assert.True(H.RunUntil(() => State.Transactions.ToArray().Any(r => r.user_id == "user_tasker" && r.task == 1 && r.summ == 5), 90), H.Screen());
-        Server.UserTask low = State.GetUserTasks("user_tasker").Single(t => t.task_id == 1);
-        Assert.Equal((5, 1, 15), (low.count, low.status, State.GetUser("user_tasker").balance));
+        Func<Server.UserTask> low = () => State.GetUserTasks("user_tasker").Single(t => t.task_id == 1);
+        Assert.True(H.RunUntil(() => State.Transactions.ToArray().Any(r => r.user_id == "user_tasker" && r.task == 1 && r.summ == 5) && low() is var t && t.status == 1 && t.count >= 5, 90), H.Screen());
+        Assert.Equal((5, 1, 15), (low().count, low().status, State.GetUser("user_tasker").balance));
 
         Assert.True(H.RunUntil(() => H.Presented("LocalTrainingView")), H.Screen());
         H.Do("click LocalTrainingView.Exit");
-        Until("RewardMessage/Coins: 5");
-        Until("InfoBar/TasksActive: 2");
-        string screen = H.Screen();
-        Assert.Contains("panel RewardMessage", screen);
-        Assert.Contains("RewardMessage/Text: task completed!", screen);
-        Assert.Contains("InfoBar/Balance: 15", screen);
+        Until("RewardMessage/Coins: 5", "InfoBar/TasksActive: 2", "panel RewardMessage", "RewardMessage/Text: task completed!", "InfoBar/Balance: 15");
         H.Do("click TasksView.Show");
         Until("LowTask/Done: ✓");
         Assert.DoesNotContain("LowTask/Progress", H.Screen());
