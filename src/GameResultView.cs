@@ -318,7 +318,6 @@ public class GameResultView : MonoBehaviour, IView
         {
             addPoints.text = "+" + addPoints.text;
         }
-        starsPanel.Animate();
         Debug.Log("getallusers_05");
         GetUsers(arg0);
         // The task event receives a 1-based rank.

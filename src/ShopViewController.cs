@@ -131,6 +131,7 @@ public class ShopViewController : CanvasController
         GlobalContainer.Instance.shopViewIsPresented = false;
         PurchasingManager.Instance.onBalanceChanged -= RefreshBalance;
         GlobalContainer.Instance.closeShopController -= Instance_closeShopController;
+        LocationsManager.Instance.LocationUnlocked -= Instance_LocationUnlocked;
         GlobalContainer.Instance.shopViewController = null;
 
         foreach (var item in EventTriggerSound.triggerSounds)
@@ -225,7 +226,9 @@ public class ShopViewController : CanvasController
             APIManager.Instance.UpdateBalance(APIManager.Instance.GetUserId(), balance - 10, delegate(APIManager.UserInfoContainer userInfo)
             {
                 ShopView.ResetBatteryTriggers(GlobalContainer.Instance.infoBar.p1);
+                ShopView.ResetBatteryTriggers(GlobalContainer.Instance.infoBar.p2);
                 GlobalContainer.Instance.infoBar.p1.SetTrigger("CHARGE");
+                GlobalContainer.Instance.infoBar.p2.SetTrigger("CHARGE");
                 GlobalContainer.Instance.batteryChargeSound.Play();
                 GlobalContainer.Instance.infoBar.glassesImg.sprite = GlobalContainer.Instance.infoBar.glassesOnSprite;
                 GlobalContainer.Instance.infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();

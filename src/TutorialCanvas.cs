@@ -44,7 +44,7 @@ public class TutorialCanvas: MonoBehaviour
 
   void Start()
   {
-    onClose.AddListener(OnClosed);
+    onClosed.AddListener(OnClosed);
     onShowed.AddListener(OnShowed);
     onClose.AddListener(OnClose);
   }

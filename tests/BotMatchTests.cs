@@ -18,14 +18,14 @@ public class BotMatchTests
 
     static string Row(int i, string field) => Text("GameResultView/Row" + i + "/" + field);
 
-    // Plays a random match to its end (tapping every character shown when tap is set);
-    // returns the bot as it was on the server before the match.
-    static Server.UserInfo PlayBotMatch(bool tap)
+    // Plays a random match to its end (tapping every character shown when tap is set), from the
+    // given score; returns the bot as it was on the server before the match.
+    static Server.UserInfo PlayBotMatch(bool tap, int score = 0, string stars = "0.20")
     {
         // A second start: the registered player's ranks come, with the rank config.
         string data = GameHarness.NewDataFolder();
         GameHarness.Launch(data);
-        Assert.True(GameHarness.RunUntil(() => State.GetUser(APIManager.Instance.GetUserId()) != null));
+        Assert.True(GameHarness.RunUntil(() => State.Change(APIManager.Instance.GetUserId(), u => u.totalScore = score) != null));
         GameHarness.Launch(data);
         BotBehaviour bot = CatchManager.Instance.botBehaviour;
         Assert.True(GameHarness.RunUntil(() => RankManager.Instance.rankTable[0].config?.match_time == 60 && bot.botId != null));
@@ -54,7 +54,8 @@ public class BotMatchTests
         Assert.False(bot.isInitialized);
         Assert.Equal(CatchManager.Instance.CatchCount + " - " + bot.catchCount, Text("GameResultView/m_resultText"));
         Assert.Equal(bot.botName, Text("GameResultView/m_enemyText"));
-        Assert.Contains("stars Canvas/Views/GameResultView/Stars: 0.20 filled", GameHarness.Screen());
+        // The stars show the rank of the score after the match.
+        Assert.Contains("stars Canvas/Views/GameResultView/Stars: " + stars + " filled", GameHarness.Screen());
         Assert.Equal(before.catchedFixies + bot.catchCount, State.GetUser(bot.botId).catchedFixies);
         Assert.Empty(EngineLoop.Exceptions);
         return before;
@@ -63,11 +64,11 @@ public class BotMatchTests
     [Fact]
     public void BotMatchWonByTappingCountsAWinForThePlayerAndADefeatForTheBot()
     {
-        Server.UserInfo botBefore = PlayBotMatch(true);
+        Server.UserInfo botBefore = PlayBotMatch(true, 9, "0.40");
         Assert.True(CatchManager.Instance.CatchCount > CatchManager.Instance.lastEnemyScore);
         Assert.Equal(("you won!", "+3"), (Text("GameResultView/ResultText"), Text("GameResultView/addPoints")));
         Server.UserInfo me = State.GetUser(APIManager.Instance.GetUserId());
-        Assert.Equal((1, 0, 3), (me.wins, me.defeats, me.totalScore));
+        Assert.Equal((1, 0, 12), (me.wins, me.defeats, me.totalScore));
         Server.UserInfo bot = State.GetUser(botBefore.user_id);
         Assert.Equal((botBefore.defeats + 1, botBefore.wins), (bot.defeats, bot.wins));
         // The rows: the top two, then the player's place and the one below (or the last two). The bot's
@@ -76,7 +77,7 @@ public class BotMatchTests
             .ToList().FindIndex(u => u.user_id == me.user_id) + 1;
         Assert.Equal(("1", "Anna", "2"), (Row(1, "place"), Row(1, "_playerName"), Row(2, "place")));
         Assert.Contains(Enumerable.Range(3, 2), i => (Row(i, "place") == Place(bot.totalScore) + "" || Row(i, "place") == Place(botBefore.totalScore) + "")
-            && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "3");
+            && Row(i, "_playerName") == me.nickName && Row(i, "playerRating") == "12");
     }
 
     [Fact]

@@ -144,4 +144,22 @@ public class ShopTests
         Assert.True(H.RunUntil(() => H.Screen().Contains("panel InfoBar")), H.Screen());
         Assert.False(Object.FindObjectOfType<StartScreenView>().locationSelectMode);
     }
+
+    [Fact]
+    public void ShopControllerChargesBothBatteriesAndLetsGoOfUnlocksWhenClosed()
+    {
+        string data = H.NewDataFolder();
+        H.Launch(data);
+        Assert.True(H.RunUntil(() => Server.StandInServer.State.Change(APIManager.Instance.GetUserId(), u => u.p2 = 2) != null));
+        H.Launch(data);
+        Assert.True(H.RunUntil(() => H.Screen().Contains("battery Canvas/InfoBar/Indicators: 2")), H.Screen());
+        H.Do("click InfoBar.OnCoinClick");
+        Assert.True(H.RunUntil(() => Global.shopViewIsPresented));
+        H.Do("click ShopViewController.chargeBatteries");
+        Assert.True(H.RunUntil(() => User.balance == 0 && H.Screen().Contains("battery Canvas/InfoBar/Indicators: 5")), H.Screen());
+        H.Do("key Escape");
+        LocationsManager.Instance.UnlockLocation(2);
+        H.Do("wait 1");
+        Assert.False(Global.shop_tutorial_02.isShowed);
+    }
 }

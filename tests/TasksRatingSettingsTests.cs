@@ -35,7 +35,7 @@ public class TasksRatingSettingsTests
         H.Do("click TasksView.Show");
         Until("LowTask/Progress: 4/5");
         string book = H.Screen();
-        Assert.Contains("LowTask/Description: catch 5 fixies in training", book);
+        Assert.Contains("LowTask/Description: play 5 training rounds", book);
         Assert.Contains("MidTask/Progress: 0/10", book);
         Assert.Contains("HardTask/Reward: +20", book);
 
