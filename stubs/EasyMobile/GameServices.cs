@@ -59,7 +59,6 @@ namespace EasyMobile
                 return;
             }
             LocalUser user = new LocalUser(name, "user_" + name, new Texture2D(64, 64));
-            user.SetAuthenticated(true);
             localUser = user;
             Console.WriteLine("[GameServices] signed in as " + name);
             if (UserLoginSucceeded != null)

@@ -68,12 +68,6 @@ namespace EasyMobile
         public static event Action RestoreCompleted;
         public static event Action RestoreFailed;
 
-        /// <summary>Replaces the catalog (the store settings of the project); for the start and tests.</summary>
-        public static void SetCatalog(params IAPProduct[] products)
-        {
-            catalog = new List<IAPProduct>(products);
-        }
-
         /// <summary>
         /// TESTS ONLY: marks the product (by name or id) owned and lets its next purchase complete.
         /// Nothing in the game or the start calls this.

@@ -63,12 +63,6 @@ namespace MagneticScrollView
             ScrollTo(currentSelectedIndex + 1);
         }
 
-        /// <summary>A swipe to the previous element.</summary>
-        public void ScrollPrevious()
-        {
-            ScrollTo(currentSelectedIndex - 1);
-        }
-
         private void Update()
         {
             if (settling)

@@ -19,7 +19,6 @@ public static class PhotonNetwork
 
     /// <summary>Off as the game is set up: after connecting (and after leaving a room) OnConnectedToMaster runs and the game joins its lobby itself.</summary>
     public static bool autoJoinLobby = false;
-    public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
 
     static State state;
@@ -60,7 +59,6 @@ public static class PhotonNetwork
     public static bool connected { get { return state >= State.ConnectedToMaster; } }
     public static bool connectedAndReady { get { return state == State.ConnectedToMaster || state == State.Joined; } }
     public static bool insideLobby { get { return state == State.ConnectedToMaster && inLobby; } }
-    public static bool inRoom { get { return state == State.Joined; } }
     public static Room room { get { return state == State.Joined ? currentRoom : null; } }
 
     public static TypedLobby lobby

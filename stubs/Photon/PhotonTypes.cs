@@ -195,7 +195,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
     internal int Count { get { return data.Count; } }
 
     public void SendNext(object obj)

@@ -12,12 +12,10 @@ namespace UnityEngine.SocialPlatforms
 
     public interface ILocalUser : IUserProfile
     {
-        bool authenticated { get; }
     }
 
     public interface IScore
     {
-        string leaderboardID { get; set; }
         long value { get; set; }
         string userID { get; }
         int rank { get; }
@@ -54,11 +52,6 @@ namespace UnityEngine.SocialPlatforms.Impl
             get { return m_Image; }
         }
 
-        public void SetImage(Texture2D image)
-        {
-            m_Image = image;
-        }
-
         public override string ToString()
         {
             return m_ID + " - " + m_UserName;
@@ -67,21 +60,9 @@ namespace UnityEngine.SocialPlatforms.Impl
 
     public class LocalUser : UserProfile, ILocalUser
     {
-        private bool m_Authenticated;
-
         public LocalUser(string name, string id, Texture2D image)
             : base(name, id, image)
         {
-        }
-
-        public bool authenticated
-        {
-            get { return m_Authenticated; }
-        }
-
-        public void SetAuthenticated(bool value)
-        {
-            m_Authenticated = value;
         }
     }
 }

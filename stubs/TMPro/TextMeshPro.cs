@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (namespace TMPro): TMP_Text with its UI and 3D forms and the font asset.
+// Stand-in for TextMesh Pro (namespace TMPro): TMP_Text with its UI form and the font asset.
 // Nothing is rendered; the text, font and material are kept so the start's text screen can read them.
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,11 +47,6 @@ namespace TMPro
 
     /// <summary>TextMesh Pro text on a UI canvas.</summary>
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    /// <summary>TextMesh Pro text in the 3D world.</summary>
-    public class TextMeshPro : TMP_Text
     {
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.EventSystems (uGUI event system): UIBehaviour, the event data
-// classes, the pointer handler interfaces, EventTrigger and ExecuteEvents. There is no raycasting
-// event system here: the start delivers pointer events to an object with ExecuteEvents.Execute.
+// classes, the pointer handler interfaces and EventTrigger. There is no raycasting event system here.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -41,16 +40,6 @@ namespace UnityEngine.EventSystems
         void OnPointerDown(PointerEventData eventData);
     }
 
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
     public enum EventTriggerType
     {
         PointerEnter = 0,
@@ -61,7 +50,7 @@ namespace UnityEngine.EventSystems
     }
 
     /// <summary>Runs the callbacks of its entries when the matching pointer event reaches its object.</summary>
-    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour, IPointerDownHandler
     {
         public class TriggerEvent : UnityEvent<BaseEventData>
         {
@@ -104,60 +93,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             Execute(EventTriggerType.PointerDown, eventData);
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerUp, eventData);
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerClick, eventData);
-        }
-    }
-
-    /// <summary>Sends an event to the handlers on one GameObject (what the event system does after its raycast).</summary>
-    public static class ExecuteEvents
-    {
-        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
-
-        public static readonly EventFunction<IPointerDownHandler> pointerDownHandler =
-            (handler, data) => handler.OnPointerDown(data as PointerEventData);
-
-        public static readonly EventFunction<IPointerUpHandler> pointerUpHandler =
-            (handler, data) => handler.OnPointerUp(data as PointerEventData);
-
-        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler =
-            (handler, data) => handler.OnPointerClick(data as PointerEventData);
-
-        /// <summary>
-        /// Calls functor on every enabled component of target that implements T; returns whether
-        /// any handler was found.
-        /// </summary>
-        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor)
-            where T : IEventSystemHandler
-        {
-            if (target == null || !target.activeInHierarchy)
-            {
-                return false;
-            }
-            bool handled = false;
-            foreach (Component component in target.GetComponents<Component>())
-            {
-                if (!(component is T))
-                {
-                    continue;
-                }
-                Behaviour behaviour = component as Behaviour;
-                if (behaviour != null && !behaviour.enabled)
-                {
-                    continue;
-                }
-                functor((T)(object)component, eventData);
-                handled = true;
-            }
-            return handled;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent
         {
@@ -67,11 +67,6 @@ namespace UnityEngine.UI
             }
             m_OnClick.Invoke();
             return true;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Press();
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's animation: AnimationClip (name, length, events), AnimationEvent, the legacy
 // Animation component (clips played over frames, events calling methods by name on the object's scripts),
 // Animator with parameters and a small state-machine controller (states with clips and events, transitions on
-// triggers / bools / ints / clip end, StateMachineBehaviour callbacks), AnimatorStateInfo and AnimatorClipInfo.
+// triggers / bools / clip end, StateMachineBehaviour callbacks), AnimatorStateInfo and AnimatorClipInfo.
 // Nothing is drawn: only time, events and state are kept.
 using System;
 using System.Collections;
@@ -234,12 +234,6 @@ namespace UnityEngine
             states.Add(new AnimationState { name = newName, clip = clip });
         }
 
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState s = Find(name);
-            return s == null ? null : s.clip;
-        }
-
         /// <summary>Plays the default clip.</summary>
         public bool Play()
         {
@@ -342,36 +336,13 @@ namespace UnityEngine
     public enum AnimatorConditionMode
     {
         If = 1,
-        IfNot = 2,
-        Greater = 3,
-        Less = 4,
-        Equals = 6,
-        NotEqual = 7
-    }
-
-    public enum AnimatorControllerParameterType
-    {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
-        Trigger = 9
-    }
-
-    public sealed class AnimatorControllerParameter
-    {
-        public string name;
-        public AnimatorControllerParameterType type;
-        public float defaultFloat;
-        public int defaultInt;
-        public bool defaultBool;
-
+        IfNot = 2
     }
 
     public sealed class AnimatorCondition
     {
         public AnimatorConditionMode mode;
         public string parameter;
-        public float threshold;
     }
 
     /// <summary>A transition to destinationState when all conditions hold and (with hasExitTime) the state's normalized time reached exitTime.</summary>
@@ -383,18 +354,16 @@ namespace UnityEngine
         public bool canTransitionToSelf = true;
         public List<AnimatorCondition> conditions = new List<AnimatorCondition>();
 
-        public AnimatorStateTransition AddCondition(AnimatorConditionMode mode, float threshold, string parameter)
+        public AnimatorStateTransition AddCondition(AnimatorConditionMode mode, string parameter)
         {
-            conditions.Add(new AnimatorCondition { mode = mode, threshold = threshold, parameter = parameter });
+            conditions.Add(new AnimatorCondition { mode = mode, parameter = parameter });
             return this;
         }
 
         /// <summary>Fires when the trigger is set (and consumes it).</summary>
-        public AnimatorStateTransition OnTrigger(string trigger) => AddCondition(AnimatorConditionMode.If, 0f, trigger);
+        public AnimatorStateTransition OnTrigger(string trigger) => AddCondition(AnimatorConditionMode.If, trigger);
 
-        public AnimatorStateTransition WhenBool(string parameter, bool value) => AddCondition(value ? AnimatorConditionMode.If : AnimatorConditionMode.IfNot, 0f, parameter);
-
-        public AnimatorStateTransition WhenInt(string parameter, int value) => AddCondition(AnimatorConditionMode.Equals, value, parameter);
+        public AnimatorStateTransition WhenBool(string parameter, bool value) => AddCondition(value ? AnimatorConditionMode.If : AnimatorConditionMode.IfNot, parameter);
 
         /// <summary>Fires when the state's clip has played to its end.</summary>
         public AnimatorStateTransition AtEnd()
@@ -454,16 +423,14 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public virtual AnimationClip[] animationClips => new AnimationClip[0];
     }
 
-    /// <summary>A one-layer state machine: states, the default (first added) state, any-state and per-state transitions, parameters with defaults.</summary>
+    /// <summary>A one-layer state machine: states, the default (first added) state, any-state and per-state transitions.</summary>
     public class AnimatorController : RuntimeAnimatorController
     {
         public List<AnimatorState> states = new List<AnimatorState>();
         public AnimatorState defaultState;
         public List<AnimatorStateTransition> anyStateTransitions = new List<AnimatorStateTransition>();
-        public List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
 
         public AnimatorController()
         {
@@ -495,15 +462,6 @@ namespace UnityEngine
             return t;
         }
 
-        public AnimatorControllerParameter AddParameter(string name, AnimatorControllerParameterType type)
-        {
-            AnimatorControllerParameter p = new AnimatorControllerParameter { name = name, type = type };
-            parameters.Add(p);
-            return p;
-        }
-
-        public AnimatorState FindState(string name) => Find(Animator.StringToHash(name));
-
         internal AnimatorState Find(int hash)
         {
             foreach (AnimatorState s in states)
@@ -514,22 +472,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public override AnimationClip[] animationClips
-        {
-            get
-            {
-                List<AnimationClip> list = new List<AnimationClip>();
-                foreach (AnimatorState s in states)
-                {
-                    if (s.Clip != null && !list.Contains(s.Clip))
-                    {
-                        list.Add(s.Clip);
-                    }
-                }
-                return list.ToArray();
-            }
         }
     }
 
@@ -557,12 +499,6 @@ namespace UnityEngine
         internal float m_Length;
         internal float m_Speed;
         internal bool m_Loop;
-
-        public int fullPathHash => m_FullPath;
-
-        public int shortNameHash => m_ShortName;
-
-        public int nameHash => m_FullPath;
 
         public float normalizedTime => m_NormalizedTime;
 
@@ -597,9 +533,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Animator: parameters (bool, int, float, trigger) and, with an AnimatorController, the current state that
+    /// Animator: parameters (bool, trigger) and, with an AnimatorController, the current state that
     /// advances each frame by deltaTime * speed, fires its clip's events and follows transitions. Like Unity, an
-    /// Animator with a controller goes back to the default state and default parameters when re-enabled; one
+    /// Animator with a controller goes back to the default state and cleared parameters when re-enabled; one
     /// without a controller just keeps the parameters it is given.
     /// </summary>
     public class Animator : Behaviour, IEngineUpdate
@@ -656,18 +592,6 @@ namespace UnityEngine
         {
             EnsureInitialized();
             return Value(id) != 0f;
-        }
-
-        public void SetInteger(string name, int value)
-        {
-            EnsureInitialized();
-            values[StringToHash(name)] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            EnsureInitialized();
-            return (int)Value(StringToHash(name));
         }
 
         /// <summary>Sets the trigger; it stays set until a transition consumes it or ResetTrigger.</summary>
@@ -749,7 +673,7 @@ namespace UnityEngine
             return new[] { new AnimatorClipInfo(current.Clip, 1f) };
         }
 
-        /// <summary>Back to the default state with the controller's default parameters.</summary>
+        /// <summary>Back to the default state with cleared parameters.</summary>
         public void Rebind()
         {
             AnimatorController c = Controller;
@@ -759,25 +683,6 @@ namespace UnityEngine
             }
             values.Clear();
             triggers.Clear();
-            foreach (AnimatorControllerParameter p in c.parameters)
-            {
-                int h = StringToHash(p.name);
-                switch (p.type)
-                {
-                    case AnimatorControllerParameterType.Bool:
-                        values[h] = p.defaultBool ? 1f : 0f;
-                        break;
-                    case AnimatorControllerParameterType.Int:
-                        values[h] = p.defaultInt;
-                        break;
-                    case AnimatorControllerParameterType.Float:
-                        values[h] = p.defaultFloat;
-                        break;
-                    default:
-                        triggers.Add(h);
-                        break;
-                }
-            }
             current = null;
             if (c.defaultState != null)
             {
@@ -906,16 +811,7 @@ namespace UnityEngine
             foreach (AnimatorCondition c in t.conditions)
             {
                 float v = Value(StringToHash(c.parameter));
-                bool ok;
-                switch (c.mode)
-                {
-                    case AnimatorConditionMode.If: ok = v != 0f; break;
-                    case AnimatorConditionMode.IfNot: ok = v == 0f; break;
-                    case AnimatorConditionMode.Greater: ok = v > c.threshold; break;
-                    case AnimatorConditionMode.Less: ok = v < c.threshold; break;
-                    case AnimatorConditionMode.Equals: ok = v == c.threshold; break;
-                    default: ok = v != c.threshold; break;
-                }
+                bool ok = c.mode == AnimatorConditionMode.If ? v != 0f : v == 0f;
                 if (!ok)
                 {
                     return false;

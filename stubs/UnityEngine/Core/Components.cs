@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's scene components other than scripts and animation: Camera (perspective projection
 // on a fixed 1280x720 screen), Physics.Raycast against enabled BoxColliders, Collider/BoxCollider, silent
-// AudioSource/AudioClip, CanvasGroup, Canvas, Renderer/MeshRenderer/LineRenderer, MeshFilter, ParticleSystem
+// AudioSource/AudioClip, CanvasGroup, Canvas, Renderer/LineRenderer, MeshFilter, ParticleSystem
 // and Resources. Nothing is drawn or heard.
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public int cullingMask { get; set; } = -1;
         public float aspect => (float)ScreenWidth / ScreenHeight;
 
@@ -163,9 +162,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         public static bool Raycast(Ray ray) => Raycast(ray, out RaycastHit hit, float.PositiveInfinity, DefaultRaycastLayers);
 
@@ -276,8 +273,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     /// <summary>A root canvas covers the 1280x720 screen.</summary>
@@ -333,10 +328,6 @@ namespace UnityEngine
                 return new Bounds(transform.TransformPoint(b.center), VMath.Mul(b.size, transform.lossyScale));
             }
         }
-    }
-
-    public sealed class MeshRenderer : Renderer
-    {
     }
 
     public sealed class LineRenderer : Renderer

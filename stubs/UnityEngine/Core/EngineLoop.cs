@@ -34,8 +34,6 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by game code that the loop caught and logged (as Unity logs them and goes on).</summary>
         public static IReadOnlyList<Exception> Exceptions => exceptions;
 
-        public static bool InFrame => inFrame;
-
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
@@ -123,12 +121,6 @@ namespace UnityEngine
             {
                 SendQuit();
             }
-        }
-
-        /// <summary>Sends OnApplicationPause(paused) to the scripts of active objects (the app going to / coming from background).</summary>
-        public static void SendApplicationPause(bool paused)
-        {
-            World.CallAll(MagicKind.OnApplicationPause, paused);
         }
 
         static void SendQuit()
@@ -234,7 +226,7 @@ namespace UnityEngine
 
     internal enum MagicKind
     {
-        Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationPause, Count
+        Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, Count
     }
 
     /// <summary>The magic methods of a script type, found by name (private too), cached per type.</summary>
@@ -250,9 +242,7 @@ namespace UnityEngine
                 methods = new MethodInfo[(int)MagicKind.Count];
                 for (int i = 0; i < methods.Length; i++)
                 {
-                    MagicKind k = (MagicKind)i;
-                    Type[] args = k == MagicKind.OnApplicationPause ? new[] { typeof(bool) } : Type.EmptyTypes;
-                    methods[i] = Find(type, k.ToString(), args);
+                    methods[i] = Find(type, ((MagicKind)i).ToString(), Type.EmptyTypes);
                 }
                 cache[type] = methods;
             }
@@ -488,14 +478,14 @@ namespace UnityEngine
             }
         }
 
-        static object Call(MonoBehaviour mb, MagicKind kind, params object[] args)
+        static object Call(MonoBehaviour mb, MagicKind kind)
         {
             MethodInfo m = Magic.Get(mb.GetType(), kind);
-            return m == null ? null : Magic.Invoke(mb, m, args.Length == 0 ? null : args);
+            return m == null ? null : Magic.Invoke(mb, m, null);
         }
 
         /// <summary>Calls a magic method on every running, started script of the active objects, in creation order.</summary>
-        internal static void CallAll(MagicKind kind, params object[] args)
+        internal static void CallAll(MagicKind kind)
         {
             bool needsStart = kind == MagicKind.Update || kind == MagicKind.LateUpdate;
             foreach (GameObject go in objects.ToArray())
@@ -510,7 +500,7 @@ namespace UnityEngine
                     {
                         if (Magic.Get(mb.GetType(), kind) != null)
                         {
-                            Call(mb, kind, args);
+                            Call(mb, kind);
                         }
                     }
                 }

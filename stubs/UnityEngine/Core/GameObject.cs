@@ -82,8 +82,6 @@ namespace UnityEngine
             World.RefreshTree(this);
         }
 
-        public bool CompareTag(string tag) => m_Tag == tag;
-
         /// <summary>
         /// Marks this object as a prefab (an asset, as in Unity's project window): it belongs to no scene,
         /// never runs its life cycle, and Instantiate makes live copies of it. Returns this.
@@ -334,11 +332,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             Coroutines.StopAll(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
             set { m_Enabled = value && SystemInfo.supportsGyroscope; }
         }
 
-        public Quaternion attitude { get; internal set; } = new Quaternion(0f, 0f, 0f, 1f);
+        public Quaternion attitude { get; } = new Quaternion(0f, 0f, 0f, 1f);
 
     }
 
@@ -44,7 +44,6 @@ namespace UnityEngine
         static readonly List<Touch> pendingTouches = new List<Touch>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] current = new Touch[0];
         static Gyroscope gyroscope = new Gyroscope();
 
@@ -68,18 +67,6 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>Sets what GetAxis returns for that axis until changed.</summary>
-        public static void SetAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
-
-        /// <summary>Sets the gyroscope's attitude (meaningful only when the device has a gyroscope).</summary>
-        public static void SetGyroAttitude(Quaternion attitude)
-        {
-            gyroscope.attitude = attitude;
-        }
-
         internal static void BeginFrame()
         {
             up.Clear();
@@ -101,7 +88,6 @@ namespace UnityEngine
             pendingTouches.Clear();
             down.Clear();
             up.Clear();
-            axes.Clear();
             current = new Touch[0];
             gyroscope = new Gyroscope();
             multiTouchEnabled = true;
@@ -114,7 +100,7 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
+        public static float GetAxis(string axisName) => 0f;
 
         public static int touchCount => current.Length;
 

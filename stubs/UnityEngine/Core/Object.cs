@@ -20,8 +20,6 @@ namespace UnityEngine
             set { m_Name = value ?? ""; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
 
         public override int GetHashCode() => instanceId;
@@ -108,11 +106,6 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             World.QueueDestroy(obj, 0f);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            World.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -151,17 +151,6 @@ namespace UnityEngine
 
         public int GetSiblingIndex() => parentRef == null ? World.RootIndex(this) : parentRef.children.IndexOf(this);
 
-        public void SetSiblingIndex(int index)
-        {
-            if (parentRef == null)
-            {
-                return;
-            }
-            List<Transform> list = parentRef.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         // ---- local values ----

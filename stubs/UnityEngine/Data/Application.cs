@@ -37,8 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath { get { return Path.GetFullPath(AppContext.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar); } }
-
         public static SystemLanguage systemLanguage
         {
             get
@@ -90,8 +88,6 @@ namespace UnityEngine
         }
 
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static int targetFrameRate { get; set; } = -1;
 
         public static void OpenURL(string url)
         {
@@ -107,34 +103,17 @@ namespace UnityEngine
     public sealed class SystemInfo
     {
         public static bool supportsGyroscope { get { return Application.SupportsGyroscope; } }
-        public static bool supportsAccelerometer { get { return true; } }
-        public static string deviceModel { get { return "Headless"; } }
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 
         // Stable per data folder, so two players on one machine differ.
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Application.persistentDataPath));
-                return Convert.ToHexString(hash).ToLowerInvariant();
-            }
-        }
     }
 
     public sealed class Screen
     {
         public static int width { get { return 1280; } }
         public static int height { get { return 720; } }
-        public static float dpi { get { return 96f; } }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static bool fullScreen { get; set; } = true;
     }
 
     public sealed class SleepTimeout

@@ -110,14 +110,10 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-        public bool HasProperty(string name) { return properties.ContainsKey(name); }
         public void SetFloat(string name, float value) { properties[name] = value; }
-        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) && v is float f ? f : 0f; }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public Color GetColor(string name) { return properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
-        public void SetTexture(string name, Texture value) { properties[name] = value; }
         public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? v as Texture : null; }
     }
 

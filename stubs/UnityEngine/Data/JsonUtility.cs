@@ -38,17 +38,6 @@ namespace UnityEngine
             return Overwrite(json, target);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-                return;
-            if (objectToOverwrite == null)
-                throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (objectToOverwrite.GetType().IsValueType)
-                throw new ArgumentException("Cannot overwrite a value type; box it or use FromJson.");
-            Overwrite(json, objectToOverwrite);
-        }
-
         public static string ToJson(object obj) { return ToJson(obj, false); }
 
         public static string ToJson(object obj, bool prettyPrint)

@@ -119,8 +119,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
         public static int GetInt(string key) { return Get(key, 0); }
-        public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-        public static float GetFloat(string key) { return Get(key, 0f); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static string GetString(string key) { return Get(key, ""); }
 
@@ -128,24 +126,6 @@ namespace UnityEngine
         {
             lock (gate)
                 return key != null && Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                if (key != null && Values.Remove(key))
-                    Write();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Values.Clear();
-                Write();
-            }
         }
 
         public static void Save()

@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         public static int Range(int min, int max)
         {
             if (min == max) return min;
@@ -25,29 +23,6 @@ namespace UnityEngine
         }
 
         public static float value { get { return Range(0f, 1f); } }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = rng.NextDouble() * Math.PI * 2.0;
-                double radius = Math.Sqrt(rng.NextDouble());
-                return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                double z = rng.NextDouble() * 2.0 - 1.0;
-                double angle = rng.NextDouble() * Math.PI * 2.0;
-                double r = Math.Sqrt(1.0 - z * z);
-                return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Pow(rng.NextDouble(), 1.0 / 3.0); } }
 
         public static Quaternion rotation
         {

@@ -16,14 +16,6 @@ namespace UnityEngine.Events
     {
         protected List<Delegate> listeners = new List<Delegate>();
 
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
-        /// <summary>Number of listeners (a stand-in helper for the start program and tests).</summary>
-        public int ListenerCount => listeners.Count;
-
         protected void Add(Delegate d)
         {
             if (d != null)
@@ -52,11 +44,6 @@ namespace UnityEngine.Events
             Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
-        }
-
         public void Invoke()
         {
             foreach (Delegate d in Snapshot())
@@ -74,11 +61,6 @@ namespace UnityEngine.Events
             Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot())
@@ -94,11 +76,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1> call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            Remove(call);
         }
 
         public void Invoke(T0 arg0, T1 arg1)

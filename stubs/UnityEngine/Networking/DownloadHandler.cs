@@ -32,7 +32,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) { return www.downloadHandler.text; }
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
@@ -55,7 +54,5 @@ namespace UnityEngine.Networking
                 return made;
             }
         }
-
-        public static Texture2D GetContent(UnityWebRequest www) { return ((DownloadHandlerTexture)www.downloadHandler).texture; }
     }
 }

@@ -2,7 +2,6 @@
 // real HTTP through System.Net.Http.HttpClient. SendWebRequest starts the transfer on a thread-pool task; the game's
 // main thread only polls isDone (or yields the operation), so no game code runs off the main thread.
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,9 +12,6 @@ namespace UnityEngine.Networking
     {
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
-        public const string kHttpVerbHEAD = "HEAD";
 
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false, PooledConnectionIdleTimeout = TimeSpan.FromSeconds(5) })
         {
@@ -29,7 +25,6 @@ namespace UnityEngine.Networking
             public string error;
             public bool networkError;
             public bool httpError;
-            public Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
 
         // Requests sent and not yet finished, for a stepped (non-real-time) loop that must let transfers finish.
@@ -37,7 +32,6 @@ namespace UnityEngine.Networking
         private static int pending;
         private static long finished;
 
-        private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly CancellationTokenSource abort = new CancellationTokenSource();
         private Result result;
         private UnityWebRequestAsyncOperation operation;
@@ -73,9 +67,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get { Result r = Volatile.Read(ref result); return r != null && r.httpError; } }
         public string error { get { Result r = Volatile.Read(ref result); return r == null ? null : r.error; } }
         public long responseCode { get { Result r = Volatile.Read(ref result); return r == null ? -1 : r.responseCode; } }
-        public bool isModifiable { get { return operation == null; } }
-        public float downloadProgress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
 
         /// <summary>Number of requests sent and not finished yet.</summary>
         public static int PendingRequests { get { return Volatile.Read(ref pending); } }
@@ -115,32 +106,6 @@ namespace UnityEngine.Networking
                 request.bodyContentType = formData.headers["Content-Type"];
             }
             return request;
-        }
-
-        public void SetRequestHeader(string name, string value)
-        {
-            if (operation != null)
-                throw new InvalidOperationException("UnityWebRequest has already been sent; its request headers cannot be changed");
-            requestHeaders[name] = value;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return requestHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            Result r = Volatile.Read(ref result);
-            string v;
-            return r != null && r.headers.TryGetValue(name, out v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            Result r = Volatile.Read(ref result);
-            return r == null ? null : new Dictionary<string, string>(r.headers);
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -198,22 +163,10 @@ namespace UnityEngine.Networking
                         if (bodyContentType != null)
                             message.Content.Headers.TryAddWithoutValidation("Content-Type", bodyContentType);
                     }
-                    foreach (KeyValuePair<string, string> h in requestHeaders)
-                    {
-                        if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
-                        {
-                            message.Content.Headers.Remove(h.Key);
-                            message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                        }
-                    }
                     using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, limit.Token))
                     {
                         byte[] data = await response.Content.ReadAsByteArrayAsync(limit.Token);
                         r.responseCode = (long)response.StatusCode;
-                        foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers)
-                            r.headers[h.Key] = string.Join(", ", h.Value);
-                        foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers)
-                            r.headers[h.Key] = string.Join(", ", h.Value);
                         if (downloadHandler != null)
                             downloadHandler.Receive(data);
                         if (r.responseCode >= 400)

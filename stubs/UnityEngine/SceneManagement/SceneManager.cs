@@ -41,10 +41,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => data != null && data.loaded;
 
-        public bool IsValid() => data != null;
-
-        public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : World.RootsOf(data).ToArray();
-
         public static bool operator ==(Scene a, Scene b)
         {
             return a.data == b.data;
@@ -83,8 +79,6 @@ namespace UnityEngine.SceneManagement
         {
             registered[buildIndex] = (name, build);
         }
-
-        public static Scene GetActiveScene() => new Scene(active);
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
