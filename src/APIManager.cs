@@ -179,9 +179,9 @@ public class APIManager : Singleton<APIManager>
 	}
 	public void Transaction(int type, int summ, int purpose, int location = 0, int task = 0)
 	{
-		StartCoroutine(transaction(type, summ, purpose, location, task));
+		StartCoroutine(transaction(type, summ, purpose, location, task, 0));
 	}
-	private IEnumerator transaction(int type, int summ, int purpose, int location, int task)
+	private IEnumerator transaction(int type, int summ, int purpose, int location, int task, int attempt)
 	{
 		Debug.Log(string.Format("TRANSACTION {0} {1} {2} {3} {4}", type.ToString(), summ.ToString(), purpose.ToString(), location.ToString(), task.ToString()));
 		string userID = GetUserId();
@@ -205,11 +205,33 @@ public class APIManager : Singleton<APIManager>
 			if (www.isNetworkError || www.isHttpError)
 			{
 				Debug.Log(www.error);
-				Transaction(type, summ, purpose, location, task);
+				Retry(this, attempt, () => StartCoroutine(transaction(type, summ, purpose, location, task, attempt + 1)));
 			}
 		}
 	}
 #endregion
+
+	#region RETRY
+	// A failed request is sent again RETRY_DELAY seconds later, at most RETRY_LIMIT times in a row.
+	// The wait runs on the caller, so the retries end when the caller is disabled or destroyed.
+	public const float RETRY_DELAY = 2f;
+	public const int RETRY_LIMIT = 5;
+
+	public bool Retry(MonoBehaviour owner, int attempt, UnityAction retry)
+	{
+		if (attempt >= RETRY_LIMIT || owner == null || !owner.isActiveAndEnabled)
+		{
+			return false;
+		}
+		owner.StartCoroutine(retryLater(retry));
+		return true;
+	}
+	private IEnumerator retryLater(UnityAction retry)
+	{
+		yield return new WaitForSeconds(RETRY_DELAY);
+		retry();
+	}
+	#endregion
 
 	#region API REGISTRY
 
@@ -334,14 +356,14 @@ public class APIManager : Singleton<APIManager>
 	#endregion
 
 	#region API GET POMOGATORS p1 p2
-	public void GetPomogators(UnityAction<int, int> callback)
+	public void GetPomogators(UnityAction<int, int> callback, int attempt = 0)
 	{
 		GetUserInfo(GetUserId(), delegate (UserInfoContainer response) 
 		{
 			if (response == null || response.userInfo == null)
 			{
 				Debug.Log("GetPomogators FAIL");
-				GetPomogators(callback);
+				Retry(this, attempt, () => GetPomogators(callback, attempt + 1));
 			}
 			else
 			{
@@ -671,16 +693,17 @@ public class APIManager : Singleton<APIManager>
 		StartCoroutine(updateBalance(userID,balance, callback));
 	}
 
-	public void AddToBalance(int value,STransaction transaction)
+	public void AddToBalance(int value,STransaction transaction, int attempt = 0)
 	{
 		AddToBalance(value, delegate (UserInfoContainer response)
 		{
-			if(response== null || response.userInfo == null)
+			// Only a failed request is sent again: a server that answered may have added the value already.
+			if(response== null)
 			{
-				AddToBalance(value, transaction);
+				Retry(this, attempt, () => AddToBalance(value, transaction, attempt + 1));
 			}
 			else
-				if (transaction != null)
+				if (transaction != null && response.userInfo != null)
 				Transaction(transaction);
 		});
 	}

@@ -46,16 +46,16 @@ public class AvatarSelectView : MonoBehaviour
 		GetUser();
 	}
 
-	public void GetUser()
+	public void GetUser(int attempt = 0)
 	{
-		// Retries with no delay or limit until a response with user info arrives.
+		// Retries a few times after a delay until a response with user info arrives.
 		Singleton<APIManager>.Instance.GetUserInfo( 
 			Singleton<APIManager>.Instance.GetUserId(), 
 			( APIManager.UserInfoContainer response ) => 
 			{
 				if (response == null || response.userInfo == null)
 				{
-					GetUser();
+					Singleton<APIManager>.Instance.Retry(this, attempt, () => GetUser(attempt + 1));
 					return;
 				}
 
@@ -133,7 +133,7 @@ public class AvatarSelectView : MonoBehaviour
 	/// Sends inputField.text, not the name argument, so editing the field during a retry changes
 	/// what is sent.
 	/// </summary>
-	public void UpdateNickName(string name)
+	public void UpdateNickName(string name, int attempt = 0)
 	{
 		Singleton<APIManager>.Instance.UpdateNickName2(
 			Singleton<APIManager>.Instance.GetUserId(),
@@ -141,9 +141,9 @@ public class AvatarSelectView : MonoBehaviour
 			(UnityEngine.Networking.UnityWebRequest www)=>
 			{
 
-				// Network errors and unparseable replies are retried with no delay or limit.
+				// Network errors and unparseable replies are retried a few times after a delay.
 				if (www.isNetworkError) {
-					UpdateNickName (name);
+					Singleton<APIManager>.Instance.Retry(this, attempt, () => UpdateNickName(name, attempt + 1));
 					return;
 				}
 
@@ -151,7 +151,7 @@ public class AvatarSelectView : MonoBehaviour
 
 				if (container == null || container.userInfo == null)
 				{
-					UpdateNickName(name);
+					Singleton<APIManager>.Instance.Retry(this, attempt, () => UpdateNickName(name, attempt + 1));
 					return;
 				}
 

@@ -72,15 +72,15 @@ public class BotBehaviour : MonoBehaviour
 		
 	}
 
-	public void UpdateBot()
+	public void UpdateBot(int attempt = 0)
 	{
-		// Retries with no delay or limit until at least one bot arrives; only the first entry is
-		// used.
+		// Retries a few times after a delay until at least one bot arrives; only the first entry
+		// is used.
 		Singleton<APIManager>.Instance.GetBot ( ( APIManager.BotsInfoContainer response ) => 
 			{
 				if (response == null || response.bots == null || response.bots.Length == 0 )
 				{
-					UpdateBot ();
+					Singleton<APIManager>.Instance.Retry(this, attempt, () => UpdateBot(attempt + 1));
 					return;
 				}
 

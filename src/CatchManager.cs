@@ -334,25 +334,24 @@ public class CatchManager : PhotonSingleton<CatchManager>
     }
 
     /// <summary>
-    /// Retries for as long as the response or its userInfo is null, with no limit and no delay
-    /// between tries.
+    /// Retries while the response or its userInfo is null, a few times after a delay.
     /// </summary>
-    void UpdateP1(int count)
+    void UpdateP1(int count, int attempt = 0)
     {
         APIManager.Instance.UpdateP1(count, (response) => {
             if (response == null || response.userInfo == null)
             {
-                UpdateP1(count);
+                APIManager.Instance.Retry(this, attempt, () => UpdateP1(count, attempt + 1));
             }
         });
     }
 
-    void UpdateP2(int count)
+    void UpdateP2(int count, int attempt = 0)
     {
         APIManager.Instance.UpdateP2(count, (response) => {
             if (response == null || response.userInfo == null)
             {
-                UpdateP2(count);
+                APIManager.Instance.Retry(this, attempt, () => UpdateP2(count, attempt + 1));
             }
         });
     }

@@ -251,7 +251,7 @@ public class CatchView : Photon.PunBehaviour, IView
         }        
     }
 
-    public void RefreshEnemyAvatar()
+    public void RefreshEnemyAvatar(int attempt = 0)
     {
         // The enemy avatar is fetched only in a room with exactly two players. Against a bot, the
         // avatar comes from botBehaviour in OnPresented instead.
@@ -262,11 +262,10 @@ public class CatchView : Photon.PunBehaviour, IView
         APIManager.Instance.GetUserInfo
             (PhotonSingleton<CatchManager>.Instance.netEnemyId, response =>
             {
-                // A failed or empty reply makes the request again with no limit or delay, so the
-                // avatar request keeps repeating until a valid reply comes.
+                // A failed or empty reply makes the request again after a delay, a few times.
                 if (response == null || response.userInfo == null)
                 {
-                    RefreshEnemyAvatar();
+                    APIManager.Instance.Retry(this, attempt, () => RefreshEnemyAvatar(attempt + 1));
                     return;
                 }
                 int avatarIdx = Mathf.Clamp(response.userInfo.avatar - 1, 0, APIManager.Instance.intAvatars.Length - 1);
@@ -279,14 +278,14 @@ public class CatchView : Photon.PunBehaviour, IView
             });
     }
 
-    public void RefreshAvatar()
+    public void RefreshAvatar(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(),
             response =>
             {
                 if(response == null || response.userInfo == null)
                 {
-                    RefreshAvatar();
+                    APIManager.Instance.Retry(this, attempt, () => RefreshAvatar(attempt + 1));
                     return;
                 }
                 int avatarIdx = Mathf.Clamp(response.userInfo.avatar - 1, 0, APIManager.Instance.intAvatars.Length - 1);

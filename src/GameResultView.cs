@@ -275,17 +275,17 @@ public class GameResultView : MonoBehaviour, IView
     }
 
     /// <summary>
-    /// Retries with no limit until userInfo arrives. The avatar field is 1-based, so avatar 1 maps
+    /// Retries after a delay, a few times, until userInfo arrives. The avatar field is 1-based, so avatar 1 maps
     /// to intAvatars[0]. Out-of-range values are clamped, so 0 or a negative value shows the first
     /// avatar.
     /// </summary>
-    public void GetPlayerInfo()
+    public void GetPlayerInfo(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), response =>
         {
             if (response == null || response.userInfo == null)
             {
-                GetPlayerInfo();
+                APIManager.Instance.Retry(this, attempt, () => GetPlayerInfo(attempt + 1));
                 return;
             }
 
@@ -326,16 +326,16 @@ public class GameResultView : MonoBehaviour, IView
     }
 
     /// <summary>
-    /// A reply with an empty list also counts as a failure, so this retries until at least one user
-    /// comes back.
+    /// A reply with an empty list also counts as a failure, so this retries, a few times after a
+    /// delay, until at least one user comes back.
     /// </summary>
-    public void GetUsers(APIManager.UserInfoContainer localUser)
+    public void GetUsers(APIManager.UserInfoContainer localUser, int attempt = 0)
     {
         APIManager.Instance.GetAllUsersInfo(response =>
         {
             if (response == null || response.users==null || response.users.Length==0)
             {
-                GetUsers(localUser);
+                APIManager.Instance.Retry(this, attempt, () => GetUsers(localUser, attempt + 1));
                 return;
             }
             CalculateRatingTable(response, localUser);

@@ -204,13 +204,13 @@ public class InfoBar : MonoBehaviour
         RefreshBalanceAndPomogators();
     }
 
-    void RefreshAvatar()
+    void RefreshAvatar(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), (APIManager.UserInfoContainer response) =>
         {
             if (response == null || response.userInfo == null)
             {
-                RefreshAvatar();
+                APIManager.Instance.Retry(this, attempt, () => RefreshAvatar(attempt + 1));
                 return;
             }
             int avatarId = Mathf.Clamp(response.userInfo.avatar - 1, 0, APIManager.Instance.intAvatars.Length - 1);
@@ -233,13 +233,13 @@ public class InfoBar : MonoBehaviour
         });
     }
 
-    void RefreshBalanceAndPomogators()
+    void RefreshBalanceAndPomogators(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), (APIManager.UserInfoContainer userInfoContainer) =>
         {
             if (userInfoContainer == null || userInfoContainer.userInfo == null)
             {
-                RefreshBalanceAndPomogators();
+                APIManager.Instance.Retry(this, attempt, () => RefreshBalanceAndPomogators(attempt + 1));
                 return;
             }
             playerStars.Animate(userInfoContainer.userInfo.totalScore);

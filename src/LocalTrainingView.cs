@@ -178,13 +178,13 @@ public class LocalTrainingView : MonoBehaviour, IView
 
     }
 
-    public void GetPlayerInfo()
+    public void GetPlayerInfo(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), response =>
         {
             if (response == null || response.userInfo == null)
             {
-                GetPlayerInfo();
+                APIManager.Instance.Retry(this, attempt, () => GetPlayerInfo(attempt + 1));
                 return;
             }
 

@@ -136,15 +136,15 @@ public class MainRatingView : PunBehaviour, IView
         }
     }
 
-    public void GetUserInfo()
+    public void GetUserInfo(int attempt = 0)
     {
-        // A null reply or null userInfo re-issues the request at once, with no delay and no retry
-        // limit, so the panel stays hidden until the server answers.
+        // A null reply or null userInfo re-issues the request a few times after a delay; the panel
+        // stays hidden until the server answers.
         Singleton<APIManager>.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), delegate (APIManager.UserInfoContainer response)
         {
             if (response == null || response.userInfo == null)
             {
-                this.GetUserInfo();
+                Singleton<APIManager>.Instance.Retry(this, attempt, () => GetUserInfo(attempt + 1));
                 return;
             }
 
@@ -177,15 +177,15 @@ public class MainRatingView : PunBehaviour, IView
         });
     }
 
-    public void GetUsers(APIManager.UserInfoContainer localUser)
+    public void GetUsers(APIManager.UserInfoContainer localUser, int attempt = 0)
     {
         Singleton<APIManager>.Instance.GetAllUsersInfo(delegate (APIManager.UsersInfoContainer response)
         {
-            // An empty user list counts as a failure and is requested again, so the zero-user
-            // branches of CalculateRatingTable are not reached from here.
+            // An empty user list counts as a failure and is requested again (a few times after a
+            // delay), so the zero-user branches of CalculateRatingTable are not reached from here.
             if (response == null || response.users == null || response.users.Length == 0)
             {
-                this.GetUsers(localUser);
+                Singleton<APIManager>.Instance.Retry(this, attempt, () => GetUsers(localUser, attempt + 1));
                 return;
             }
 

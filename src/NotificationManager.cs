@@ -35,7 +35,7 @@ public class NotificationManager : MonoBehaviour
         public Notification[] pushes;
     }
 
-    public void GetNotifications()
+    public void GetNotifications(int attempt = 0)
     {
         GetNotifications((response) =>
         {
@@ -65,7 +65,7 @@ public class NotificationManager : MonoBehaviour
             }
             else
             {
-                GetNotifications();
+                APIManager.Instance.Retry(this, attempt, () => GetNotifications(attempt + 1));
             }
         });
     }

@@ -132,13 +132,13 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         loadUserAvatarCoroutine = StartCoroutine(loadUserAvatar());
     }
 
-    public void GetLocations()
+    public void GetLocations(int attempt = 0)
     {
         LocationsManager.Instance.GetLocations((response) =>
         {
             if (response == null || response.locations == null || response.locations.Length == 0)
             {
-                GetLocations();
+                APIManager.Instance.Retry(this, attempt, () => GetLocations(attempt + 1));
             }
             else
             {
@@ -148,13 +148,13 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         });
     }
 
-    public void GetPomogators()
+    public void GetPomogators(int attempt = 0)
     {
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), (response) =>
         {
             if (response == null || response.userInfo == null)
             {
-                GetPomogators();
+                APIManager.Instance.Retry(this, attempt, () => GetPomogators(attempt + 1));
                 return;
             }
             else
@@ -165,13 +165,13 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         });
     }
 
-    public void GetUserLocations()
+    public void GetUserLocations(int attempt = 0)
     {
         LocationsManager.Instance.GetUserLocations((response) =>
         {
             if (response == null)
             {
-                GetUserLocations();
+                APIManager.Instance.Retry(this, attempt, () => GetUserLocations(attempt + 1));
                 return;
             }
 

@@ -278,14 +278,14 @@ public class RankManager : Singleton<RankManager>
         GetUserInfo();
     }
 
-    public void GetUserInfo()
+    public void GetUserInfo(int attempt = 0)
     {
         Singleton<APIManager>.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), response =>
         {
-            // A null response or a null userInfo requests again until a usable answer arrives.
+            // A null response or a null userInfo requests again, a few times after a delay.
             if (response == null || response.userInfo == null)
             {
-                GetUserInfo();
+                Singleton<APIManager>.Instance.Retry(this, attempt, () => GetUserInfo(attempt + 1));
                 return;
             }
 

@@ -523,7 +523,7 @@ public class ShopView : MonoBehaviour, IView
         animator.ResetTrigger("5_blink");
     }
 
-    public void BuyGoldAds(int value)
+    public void BuyGoldAds(int value, int attempt = 0)
     {
         waitingView.SetBool("show", true);
         APIManager.Instance.AddToBalance(value, (APIManager.UserInfoContainer response) => {
@@ -531,7 +531,11 @@ public class ShopView : MonoBehaviour, IView
 
             if (response == null || response.userInfo == null)
             {
-                BuyGoldAds(value);
+                // Only a failed request is sent again: a server that answered may have added the coins already.
+                if (response == null)
+                {
+                    APIManager.Instance.Retry(this, attempt, () => BuyGoldAds(value, attempt + 1));
+                }
                 return;
             }
 

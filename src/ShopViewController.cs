@@ -165,6 +165,8 @@ public class ShopViewController : CanvasController
         balance.text = val.ToString();
     }
 
+    private int refreshAttempt;
+
     public void RefreshBalance()
     {
         balanceLoader.SetActive(true);
@@ -172,7 +174,8 @@ public class ShopViewController : CanvasController
 
         APIManager.Instance.GetUserInfo(APIManager.Instance.GetUserId(), delegate (APIManager.UserInfoContainer userInfoContainer)
         {
-            if (userInfoContainer == null || userInfoContainer.userInfo == null) { RefreshBalance(); return; }
+            if (userInfoContainer == null || userInfoContainer.userInfo == null) { refreshAttempt = APIManager.Instance.Retry(this, refreshAttempt, RefreshBalance) ? refreshAttempt + 1 : 0; return; }
+            refreshAttempt = 0;
             balance.text = userInfoContainer.userInfo.balance.ToString();
             balanceLoader.SetActive(false);
             Pizda();

@@ -498,9 +498,9 @@ public class StartScreenView : MonoBehaviour, IView {
 
     /// <summary>
     /// Registers the user with the offset in whole hours between local and server time; a failed
-    /// registration retries with no limit or delay.
+    /// registration retries a few times after a delay.
     /// </summary>
-    public void Registry() {
+    public void Registry(int attempt = 0) {
         Debug.Log("START_SCREEN_VIEW : REGISTRY() : GET_SERVER_TIME()");
 
         Singleton<APIManager>.Instance.GetServerTime(response => {
@@ -522,7 +522,7 @@ public class StartScreenView : MonoBehaviour, IView {
                 if (response1 == null || response1.userInfo == null) {
                     Debug.Log("START_SCREEN_VIEW : REGISTRY() : ERROR : TRY_AGAIN()");
 
-                    Registry();
+                    Singleton<APIManager>.Instance.Retry(this, attempt, () => Registry(attempt + 1));
                     return;
                 }
 
@@ -536,9 +536,9 @@ public class StartScreenView : MonoBehaviour, IView {
 
     /// <summary>
     /// Loads the user's score and ranks, then decides whether to show the invite offer; an unknown
-    /// user is registered and a failed request is retried with no limit.
+    /// user is registered and a failed request is retried a few times after a delay.
     /// </summary>
-    public void GetUserInfo() {
+    public void GetUserInfo(int attempt = 0) {
         Singleton<APIManager>.Instance.GetUserInfo (Singleton<APIManager>.Instance.GetUserId (), response => {
             if (response != null && response.userInfo != null && !string.IsNullOrEmpty(response.userInfo.user_id)) {
                 Debug.Log("START_SCREEN_VIEW : GET_USER_INFO() : SUCCESS");
@@ -593,7 +593,7 @@ public class StartScreenView : MonoBehaviour, IView {
 
             Debug.Log("START_SCREEN_VIEW : GET_USER_INFO() : ERROR : TRY_AGAIN()");
 
-            GetUserInfo();
+            Singleton<APIManager>.Instance.Retry(this, attempt, () => GetUserInfo(attempt + 1));
         });
     }
 

@@ -7,6 +7,8 @@ public class UISetAvatar : MonoBehaviour
 	public InfoBar infoBar;
 	public RawImage avatarImage;
 
+	private int attempt;
+
 	void Start()
 	{
 		Button button = GetComponent<Button>();
@@ -31,11 +33,12 @@ public class UISetAvatar : MonoBehaviour
 			{
 				waitingView.SetBool("show", false);
 
-				// Запрашиваем еще раз
-				SetAvatar();
+				// Запрашиваем еще раз, с паузой и не больше APIManager.RETRY_LIMIT раз подряд
+				attempt = Singleton<APIManager>.Instance.Retry(this, attempt, SetAvatar) ? attempt + 1 : 0;
 
 				return;
 			}
+			attempt = 0;
 
 			// Прячем экран ожидания
 			waitingView.SetBool("show", false);

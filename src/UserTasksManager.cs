@@ -126,7 +126,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 		userTaskHard = null;
 	}
 
-	public void SetupCards()
+	public void SetupCards(int attempt = 0)
 	{
 		// Clear
 		ClearTasks();
@@ -141,7 +141,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 
 			if (json == "error" || string.IsNullOrEmpty(json))
 			{
-				SetupCards();
+				Singleton<APIManager>.Instance.Retry(this, attempt, () => SetupCards(attempt + 1));
 
 				return;
 			}
@@ -387,7 +387,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 		});
 	}
 
-	public void GetReward(int value, int task_id)
+	public void GetReward(int value, int task_id, int attempt = 0)
 	{
 		Debug.Log("UserTasksManager:GetReward:GetUserInfo");
 
@@ -401,7 +401,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			if (callback == null || callback.userInfo == null)
 			{
 				// Отправляем запрос еще раз
-				GetReward(value, task_id);
+				Singleton<APIManager>.Instance.Retry(this, attempt, () => GetReward(value, task_id, attempt + 1));
 
 				return;
 			}
@@ -413,7 +413,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 		});
 	}
 
-	public void FirstPlayWithFriend()
+	public void FirstPlayWithFriend(int attempt = 0)
 	{
 		if (PlayerPrefs.HasKey("first_play_with_friend"))
 		{
@@ -443,7 +443,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			else
 			{
 				// Отправляем запрос еще раз
-				FirstPlayWithFriend();
+				Singleton<APIManager>.Instance.Retry(this, attempt, () => FirstPlayWithFriend(attempt + 1));
 
 				return;
 			}

@@ -86,6 +86,27 @@ public class ChecksTests
     }
 
     [Fact]
+    public void FailedRequestsAreSentAgainAFewTimesAfterADelayAndAnAnsweredCreditIsNotSentAgain()
+    {
+        H.Launch();
+        APIManager api = APIManager.Instance;
+        using (var server = new H.FailingServer(api.addToBalanceURL, "{\"status\":\"error\"}"))
+        {
+            api.baseURL = server.URL;
+            api.Transaction(0, 5, 6);
+            api.AddToBalance(2, new APIManager.STransaction(1, 2, 2, 0, 0));
+            H.Do("click StartScreenView.Training");
+            EngineLoop.Run(1);
+            Assert.Equal(1, server.Count(api.transactionURL));
+            int asked = server.Count(api.getUserInfoURL);
+            EngineLoop.Run(30);
+            Assert.Equal(1 + APIManager.RETRY_LIMIT, server.Count(api.transactionURL));
+            Assert.Equal(1, server.Count(api.addToBalanceURL));
+            Assert.InRange(server.Count(api.getUserInfoURL), asked, asked * (1 + APIManager.RETRY_LIMIT));
+        }
+    }
+
+    [Fact]
     public void InvitationShowsWithinADayAfterTwoGamesAndSharesItsText()
     {
         string data = H.NewDataFolder();

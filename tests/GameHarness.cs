@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -88,5 +91,55 @@ public static class GameHarness
     public static bool RunUntil(Func<bool> done, float seconds = 30)
     {
         return EngineLoop.RunUntil(done, seconds);
+    }
+
+    /// <summary>
+    /// A server on a free loopback port that answers 500 to every request, or 200 with the given body
+    /// to the paths named, and counts the requests by their last path segment.
+    /// </summary>
+    public sealed class FailingServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly ConcurrentDictionary<string, int> requests = new ConcurrentDictionary<string, int>();
+        public readonly string URL = "http://127.0.0.1:" + FreePort() + "/";
+
+        public FailingServer(string answeredPath = null, string answer = "")
+        {
+            listener.Prefixes.Add(URL);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        string path = context.Request.Url.Segments[context.Request.Url.Segments.Length - 1];
+                        requests.AddOrUpdate(path, 1, (_, n) => n + 1);
+                        byte[] body = Encoding.UTF8.GetBytes(path == answeredPath ? answer : "error");
+                        context.Response.StatusCode = path == answeredPath ? 200 : 500;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                        if (!listener.IsListening)
+                        {
+                            return;
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public int Count(string path)
+        {
+            return requests.TryGetValue(path, out int n) ? n : 0;
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
     }
 }
