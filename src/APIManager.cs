@@ -669,6 +669,7 @@ public class APIManager : Singleton<APIManager>
 	{
 		WWWForm form = new WWWForm();
 		form.AddField("online", online);
+		form.AddField("in_rooms", in_rooms);
 
 		using (UnityWebRequest www = UnityWebRequest.Post(baseURL + updateInfoURL, form))
 		{

@@ -99,7 +99,7 @@ public class InfoBar : MonoBehaviour
 
     IEnumerator onShow()
     {
-        while (GameServices.LocalUser == null)
+        while (GameServices.LocalUser == null && !FakePlayer.Instance.userLoginFailed)
         {
             yield return null;
         }

@@ -127,6 +127,8 @@ public class RankManager : Singleton<RankManager>
     {
     }
 
+    private int ranksAttempt;
+
     public void GetRanks()
     {
         Singleton<APIManager>.Instance.GetRanks(RanksReceived);
@@ -138,13 +140,14 @@ public class RankManager : Singleton<RankManager>
     /// </summary>
     public void RanksReceived(APIManager.Ranks ranks)
     {
-        // A missing or empty list asks again at once, so rankTable is only ever replaced by a
-        // non-empty table, which GetUserRank relies on.
+        // A missing or empty list asks again (a few times after a delay), so rankTable is only
+        // ever replaced by a non-empty table, which GetUserRank relies on.
         if(ranks == null || ranks.ranks == null || ranks.ranks.Length == 0)
         {
-            Singleton<APIManager>.Instance.GetRanks(RanksReceived);
+            ranksAttempt = Singleton<APIManager>.Instance.Retry(this, ranksAttempt, GetRanks) ? ranksAttempt + 1 : 0;
             return;
         }
+        ranksAttempt = 0;
         List<UserRank> userRanks = new List<UserRank>();
         for (int i = 0; i < ranks.ranks.Length; i++)
         {
@@ -167,9 +170,9 @@ public class RankManager : Singleton<RankManager>
         rankTable = userRanks.ToArray();
 
         var userRank1 = GetUserRank(totalScore);
-        // If the player's rank has no config, the bot and match settings keep their previous
-        // values.
-        if(userRank1.config == null)
+        // If the player's score is in no rank or the rank has no config, the bot and match
+        // settings keep their previous values.
+        if(userRank1 == null || userRank1.config == null)
         {
             return;
         }
@@ -432,20 +435,20 @@ public class RankManager : Singleton<RankManager>
             // affects every stored user.
             userScore.totalScore = Singleton<RankManager>.Instance.ratingTableCalculator.GetScore(userScore.totalGames, userScore.catchedFixies, userScore.wins, userScore.defeats, userScore.draws, userScore.nullDefeats);
 
-            // Users are matched by userID. An existing entry gets the new totals added and its
-            // rating recomputed instead of gaining a second row.
+            // Users are matched by userID. An existing entry takes the totals rebuilt from all
+            // scores so far and its rating is recomputed instead of gaining a second row.
             var flag = false;
             foreach (var userScore1 in usersScores)
             {
                 if(userScore1.userID == userID)
                 {
                     flag = true;
-                    userScore1.totalGames += userScore.totalGames;
-                    userScore1.wins += userScore.wins;
-                    userScore1.defeats += userScore.defeats;
-                    userScore1.draws += userScore.draws;
-                    userScore1.catchedFixies += userScore.catchedFixies;
-                    userScore1.nullDefeats += userScore.nullDefeats;
+                    userScore1.totalGames = userScore.totalGames;
+                    userScore1.wins = userScore.wins;
+                    userScore1.defeats = userScore.defeats;
+                    userScore1.draws = userScore.draws;
+                    userScore1.catchedFixies = userScore.catchedFixies;
+                    userScore1.nullDefeats = userScore.nullDefeats;
                     userScore1.totalScore = Singleton<RankManager>.Instance.ratingTableCalculator.GetScore(userScore1.totalGames, userScore1.catchedFixies, userScore1.wins, userScore1.defeats, userScore1.draws, userScore1.nullDefeats);
                 }
             }

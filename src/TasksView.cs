@@ -87,9 +87,10 @@ public class TasksView : MonoBehaviour
 
     private void Update()
     {
-        // Keeps counting down every frame, including while the countdown is hidden.
+        // Keeps counting down every frame, including while the countdown is hidden; the shown
+        // time stops at zero.
         timeToNextDay -= Time.deltaTime;
-        var t = TimeSpan.FromSeconds(timeToNextDay);
+        var t = TimeSpan.FromSeconds(Mathf.Max(0f, timeToNextDay));
         // Split across two texts, e.g. 5400 s shows "01:30" and ":00".
         timer1.text = $"{t:hh\\:mm}";
         timer2.text = $"{t:\\:ss}";

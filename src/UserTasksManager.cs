@@ -150,11 +150,11 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			lastReceivedTasks = tasks;
 
 			// Setup cards
-			setupCards_step2(tasks);
+			setupCards_step2(tasks, attempt);
 		});
 	}
 
-	private void setupCards_step2(TaskCollection tasks)
+	private void setupCards_step2(TaskCollection tasks, int attempt = 0)
 	{
 		// If tasks empty
 		if (tasks == null || tasks.tasks == null || tasks.tasks.Length == 0)
@@ -185,10 +185,11 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			}
 
 
-			// If user tasks empty
+			// A failed or unreadable reply is not an empty list: the cards are asked for again
 			if (userTasks == null)
 			{
-				userTasks = new UserTaskCollection();
+				Singleton<APIManager>.Instance.Retry(this, attempt, () => SetupCards(attempt + 1));
+				return;
 			}
 
 			if (userTasks.tasks == null)
@@ -246,6 +247,8 @@ public class UserTasksManager : Singleton<UserTasksManager>
 				}
 			}
 
+			// A user task whose task is not in the list has nothing to show
+			userTasks_all.RemoveAll((UserTask item) => item.task == null);
 			userTasks_all = userTasks_all.OrderBy(u => u.task.complexity).ToList();
 
 			// Low

@@ -90,7 +90,7 @@ public class ChecksTests
     {
         H.Launch();
         APIManager api = APIManager.Instance;
-        using (var server = new H.FailingServer(api.addToBalanceURL, "{\"status\":\"error\"}"))
+        using (var server = new H.FailingServer((api.addToBalanceURL, "{\"status\":\"error\"}")))
         {
             api.baseURL = server.URL;
             api.Transaction(0, 5, 6);

@@ -94,8 +94,8 @@ public static class GameHarness
     }
 
     /// <summary>
-    /// A server on a free loopback port that answers 500 to every request, or 200 with the given body
-    /// to the paths named, and counts the requests by their last path segment.
+    /// A server on a free loopback port that answers 500 to every request, but 200 with the given
+    /// body to each path named, and counts the requests by their last path segment.
     /// </summary>
     public sealed class FailingServer : IDisposable
     {
@@ -103,7 +103,7 @@ public static class GameHarness
         readonly ConcurrentDictionary<string, int> requests = new ConcurrentDictionary<string, int>();
         public readonly string URL = "http://127.0.0.1:" + FreePort() + "/";
 
-        public FailingServer(string answeredPath = null, string answer = "")
+        public FailingServer(params (string path, string body)[] answers)
         {
             listener.Prefixes.Add(URL);
             listener.Start();
@@ -116,8 +116,9 @@ public static class GameHarness
                         HttpListenerContext context = listener.GetContext();
                         string path = context.Request.Url.Segments[context.Request.Url.Segments.Length - 1];
                         requests.AddOrUpdate(path, 1, (_, n) => n + 1);
-                        byte[] body = Encoding.UTF8.GetBytes(path == answeredPath ? answer : "error");
-                        context.Response.StatusCode = path == answeredPath ? 200 : 500;
+                        string answer = Array.Find(answers, a => a.path == path).body;
+                        byte[] body = Encoding.UTF8.GetBytes(answer ?? "error");
+                        context.Response.StatusCode = answer == null ? 500 : 200;
                         context.Response.OutputStream.Write(body, 0, body.Length);
                         context.Response.Close();
                     }

@@ -10,7 +10,7 @@ public class RankManagerTests
         return new APIManager.Rank { id = id, name = "rank" + id, points_from = from, points_to = to, config = config };
     }
 
-    static RankManager Ranks(int totalScore)
+    static RankManager Ranks(int totalScore, int secondFrom = 100)
     {
         EngineLoop.Reset();
         var bot = new GameObject("BotBehaviour").AddComponent<BotBehaviour>();
@@ -19,7 +19,7 @@ public class RankManagerTests
         manager.botBehaviour = bot;
         manager.totalScore = totalScore;
         var config = new APIManager.Cfg { match_time = 45, bot_time0 = 2, bot_time1 = 1, bot_time2 = 3, bot_caught1 = 4, bot_caught2 = 6, time_cover = 2, time_p1 = 9, time_p2 = 7 };
-        manager.RanksReceived(new APIManager.Ranks { ranks = new[] { Rank(1, 0, 100), Rank(2, 100, 250, config), Rank(3, 250, 500) } });
+        manager.RanksReceived(new APIManager.Ranks { ranks = new[] { Rank(1, 0, 100), Rank(2, secondFrom, 250, config), Rank(3, 250, 500) } });
         return manager;
     }
 
@@ -44,5 +44,14 @@ public class RankManagerTests
         Assert.Equal(new Vector2(4, 6), bot.timeToCatch);
         Assert.Equal(9, bot.catchManager.zoomTimeout);
         Assert.Equal(7, bot.catchManager.indicatorsTimeout);
+    }
+
+    [Fact]
+    public void AScoreInAGapBetweenRanksKeepsTheRoundSettings()
+    {
+        RankManager manager = Ranks(120, 150);
+        Assert.Null(manager.GetUserRank(120));
+        Assert.Equal(3, manager.rankTable.Length);
+        Assert.NotEqual(45, manager.botBehaviour.catchManager.gameTime);
     }
 }

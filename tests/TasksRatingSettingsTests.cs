@@ -57,6 +57,31 @@ public class TasksRatingSettingsTests
     }
 
     [Fact]
+    public void CardsSkipAUserTaskOfAnUnknownTaskAndAreNotRebuiltFromAFailedUserTasksReply()
+    {
+        Tasks("unsure", 3, 0);
+        H.Launch(user: "unsure");
+        APIManager api = APIManager.Instance;
+        string tasks = new System.Net.Http.HttpClient().GetStringAsync(api.baseURL + api.getTasksURL).Result;
+        string unknown = "{\"tasks\":[{\"id\":1,\"user_id\":\"user_unsure\",\"task_id\":99,\"status\":0,\"public\":1,\"count\":2}]}";
+        using (var server = new H.FailingServer((api.getTasksURL, tasks), (api.getUserTasksURL, unknown)))
+        {
+            api.baseURL = server.URL;
+            H.Do("click TasksView.Show");
+            Until("LowTask/Progress: 0/5");
+            H.Do("click TasksView.Close");
+        }
+        using (var server = new H.FailingServer((api.getTasksURL, tasks)))
+        {
+            api.baseURL = server.URL;
+            H.Do("click TasksView.Show");
+            EngineLoop.Run(20);
+            Assert.Equal(0, server.Count(api.setPublicURL));
+            Assert.DoesNotContain("LowTask/Progress", H.Screen());
+        }
+    }
+
+    [Fact]
     public void EventsOutsideTheModeOrOnFinishedTasksCountForNothingAndAllThreeDoneShowTheCountdown()
     {
         Tasks("busy", 2, 0);
