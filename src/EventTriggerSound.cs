@@ -15,6 +15,11 @@ public class EventTriggerSound : MonoBehaviour {
         audioSource.Play();
     }
 
+    void OnDestroy()
+    {
+        triggerSounds.Remove(this);
+    }
+
     void Start()
     {
         triggerSounds.Add(this);

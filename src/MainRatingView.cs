@@ -231,9 +231,9 @@ public class MainRatingView : PunBehaviour, IView
         {
             _playerName.SetText(Singleton<APIManager>.Instance.GetUserName());
                 
-            // GetKey is true on every frame the key is held, so this branch can run on several
-            // frames for one press.
-            if (Input.GetKey(KeyCode.Escape))
+            // GetKeyDown is true only on the frame the key goes down, so one press runs this
+            // branch once.
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 // While the shop view is open, the back key is left to it.
                 if (Singleton<GlobalContainer>.Instance.shopViewIsPresented == true)
@@ -299,7 +299,7 @@ public class MainRatingView : PunBehaviour, IView
         uiRatingItem04.loaded = false;
 
         // One row is shown per known user, up to four; in the not-found branch the extra row for
-        // the local player is filled but stays hidden whenever there are fewer than four users.
+        // the local player is shown as well when there are fewer than four users.
         if (allUsers.Count >= 4)
         {
             uiRatingItem01.gameObject.SetActive(true);
@@ -358,12 +358,14 @@ public class MainRatingView : PunBehaviour, IView
             {
                 // When the player is not in the list, they are shown one place below the last
                 // user, with 0 points. Example: 3 users puts the player at place 4.
+                uiRatingItem01.gameObject.SetActive(true);
                 uiRatingItem01.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
             }
             else if (allUsers.Count == 1)
             {
                 uiRatingItem01.SetData((1).ToString(), allUsers[0].totalScore.ToString(), allUsers[0].totalScore, allUsers[0]);
 
+                uiRatingItem02.gameObject.SetActive(true);
                 uiRatingItem02.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
             }
             else if (allUsers.Count == 2)
@@ -371,6 +373,7 @@ public class MainRatingView : PunBehaviour, IView
                 uiRatingItem01.SetData((1).ToString(), allUsers[0].totalScore.ToString(), allUsers[0].totalScore, allUsers[0]);
                 uiRatingItem02.SetData((2).ToString(), allUsers[1].totalScore.ToString(), allUsers[1].totalScore, allUsers[1]);
 
+                uiRatingItem03.gameObject.SetActive(true);
                 uiRatingItem03.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
             }
             else if (allUsers.Count == 3)
@@ -379,6 +382,7 @@ public class MainRatingView : PunBehaviour, IView
                 uiRatingItem02.SetData((2).ToString(), allUsers[1].totalScore.ToString(), allUsers[1].totalScore, allUsers[1]);
                 uiRatingItem03.SetData((3).ToString(), allUsers[2].totalScore.ToString(), allUsers[2].totalScore, allUsers[2]);
 
+                uiRatingItem04.gameObject.SetActive(true);
                 uiRatingItem04.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
             }
             else if (allUsers.Count > 3)

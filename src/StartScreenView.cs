@@ -450,9 +450,9 @@ public class StartScreenView : MonoBehaviour, IView {
                 PhotonNetwork.LeaveRoom();
             }
 
-            // Escape closes the topmost open layer first: shop, settings, tasks, location select,
-            // then the tutorial, and only then quits.
-            if (Input.GetKey(KeyCode.Escape))
+            // Each press of Escape closes the topmost open layer first: shop, settings, tasks,
+            // location select, then the tutorial, and only then quits.
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 if (Singleton<GlobalContainer>.Instance.shopViewIsPresented) return;
 
