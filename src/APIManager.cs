@@ -214,7 +214,7 @@ public class APIManager : Singleton<APIManager>
 	#region RETRY
 	// A failed request is sent again RETRY_DELAY seconds later, at most RETRY_LIMIT times in a row.
 	// The wait runs on the caller, so the retries end when the caller is disabled or destroyed.
-	public const float RETRY_DELAY = 2f;
+	public const float RETRY_DELAY = 1f;
 	public const int RETRY_LIMIT = 5;
 
 	public bool Retry(MonoBehaviour owner, int attempt, UnityAction retry)

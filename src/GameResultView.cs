@@ -162,17 +162,24 @@ public class GameResultView : MonoBehaviour, IView
         APIManager.Instance.Win(APIManager.Instance.GetUserId(), win_callback);
     }
 
+    private int resultAttempt;
+
     /// <summary>
-    /// A null reply or null userInfo resends the same win with no limit or delay. While the server
-    /// keeps failing, this keeps sending.
+    /// A failed request resends the same win a few times after a delay (on APIManager, so the
+    /// retries outlive this view); a reply without userInfo is not sent again.
     /// </summary>
     void win_callback(APIManager.UserInfoContainer response, string userID)
     {
         if (response == null || response.userInfo == null)
         {
-            APIManager.Instance.Win(userID, win_callback);
+            // Only a failed request is sent again: a server that answered has counted the game.
+            if (response == null)
+            {
+                resultAttempt = APIManager.Instance.Retry(APIManager.Instance, resultAttempt, () => APIManager.Instance.Win(userID, win_callback)) ? resultAttempt + 1 : 0;
+            }
             return;
         }
+        resultAttempt = 0;
         OnReceiveUserInfo(response);
     }
 
@@ -206,7 +213,7 @@ public class GameResultView : MonoBehaviour, IView
         
 
         RankManager.Instance.DrawGamesScore += 1;
-        // Retries in draw_callback on an empty reply, like the win path.
+        // Retries in draw_callback on a failed request, like the win path.
         APIManager.Instance.Draw(APIManager.Instance.GetUserId(), draw_callback);
     }
 
@@ -214,9 +221,14 @@ public class GameResultView : MonoBehaviour, IView
     {
         if (response == null || response.userInfo == null)
         {
-            APIManager.Instance.Draw(userID, draw_callback);
+            // Only a failed request is sent again: a server that answered has counted the game.
+            if (response == null)
+            {
+                resultAttempt = APIManager.Instance.Retry(APIManager.Instance, resultAttempt, () => APIManager.Instance.Draw(userID, draw_callback)) ? resultAttempt + 1 : 0;
+            }
             return;
         }
+        resultAttempt = 0;
         OnReceiveUserInfo(response);
     }
 
@@ -240,7 +252,7 @@ public class GameResultView : MonoBehaviour, IView
         ratingItem2.colorSwitchableElements[0].colorKeys[0].color = ratingColorDefeat;
         ratingItem3.colorSwitchableElements[0].colorKeys[0].color = ratingColorDefeat;
         RankManager.Instance.DefeatGamesScore += 1;
-        // Retries in defeat_callback on an empty reply.
+        // Retries in defeat_callback on a failed request.
         APIManager.Instance.Defeat(APIManager.Instance.GetUserId(), defeat_callback);
     }
 
@@ -248,9 +260,14 @@ public class GameResultView : MonoBehaviour, IView
     {
         if (response == null || response.userInfo == null)
         {
-            APIManager.Instance.Defeat(userID, defeat_callback);
+            // Only a failed request is sent again: a server that answered has counted the game.
+            if (response == null)
+            {
+                resultAttempt = APIManager.Instance.Retry(APIManager.Instance, resultAttempt, () => APIManager.Instance.Defeat(userID, defeat_callback)) ? resultAttempt + 1 : 0;
+            }
             return;
         }
+        resultAttempt = 0;
         OnReceiveUserInfo(response);
     }
 

@@ -6,6 +6,7 @@ public class VersionChecker : MonoBehaviour
 {
 	public float delay; // Время ожидания первого запроса
 	private float timer;
+	private int attempt;
 
 	/// <summary>
 	/// Объект с анимациями
@@ -41,13 +42,14 @@ public class VersionChecker : MonoBehaviour
 
 	private void check_callback(APIManager.VersionsCollection version)
 	{
-		// Если запрос провалился
+		// Если запрос провалился, спрашиваем еще раз, с паузой и не больше APIManager.RETRY_LIMIT раз подряд
 		if (version == null || version.versions == null || version.versions.Length == 0)
 		{
-			Check();
+			attempt = Singleton<APIManager>.Instance.Retry(this, attempt, Check) ? attempt + 1 : 0;
 
 			return;
 		}
+		attempt = 0;
 
 		// Текущая версия приложения
 		string currentVersion = Application.version;

@@ -69,6 +69,7 @@ public class TasksRatingSettingsTests
             api.baseURL = server.URL;
             H.Do("click TasksView.Show");
             Until("LowTask/Progress: 0/5");
+            EngineLoop.Run(3);
             H.Do("click TasksView.Close");
         }
         using (var server = new H.FailingServer((api.getTasksURL, tasks)))

@@ -16,6 +16,8 @@ public class TrainingTests
     static void StartRound()
     {
         H.Launch();
+        // A new player's charges arrive once the registration is done (a retried request).
+        Assert.True(H.RunUntil(() => Cm.zoomStartCount == 5 && Cm.indicatorsStartCount == 5), H.Screen());
         H.Do("click StartScreenView.Training");
         Assert.True(H.RunUntil(() => H.Presented("LocalTrainingView") && H.Screen().Contains("panel LocationSelectView2")), H.Screen());
         H.Do("click LocalTrainingView.Play");
