@@ -294,6 +294,10 @@ public class ShopView : MonoBehaviour, IView
             {
                 balance = callback.userInfo.balance;
             }
+            else
+            {
+                return;
+            }
 
             chargeBatteries(balance);
         });
@@ -317,7 +321,12 @@ public class ShopView : MonoBehaviour, IView
 
         Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer callback) => {
         Singleton<GlobalContainer>.Instance.waitingView.SetBool("show", false);
+        if (callback == null || callback.userInfo == null)
+        {
+            return;
+        }
         Singleton<APIManager>.Instance.Transaction(0, 5, 6, 0, 0);//charge
+        Singleton<APIManager>.Instance.Transaction(0, 5, 7, 0, 0);//charge
         Singleton<GlobalContainer>.Instance.moneySound2.Play();
         Singleton<APIManager>.Instance.UpdateBalance(Singleton<APIManager>.Instance.GetUserId(), balance - 10, (APIManager.UserInfoContainer userInfo) => {
             ResetBatteryTriggers(Singleton<GlobalContainer>.Instance.infoBar.p1);
@@ -328,7 +337,10 @@ public class ShopView : MonoBehaviour, IView
 
             Singleton<GlobalContainer>.Instance.batteryChargeSound.Play();
             Singleton<GlobalContainer>.Instance.infoBar.glassesImg.sprite = Singleton<GlobalContainer>.Instance.infoBar.glassesOnSprite;
-            Singleton<GlobalContainer>.Instance.infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+            if (userInfo != null && userInfo.userInfo != null)
+            {
+                Singleton<GlobalContainer>.Instance.infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+            }
         });
         });
 
@@ -394,6 +406,10 @@ public class ShopView : MonoBehaviour, IView
             {
                 balance = callback.userInfo.balance;
             }
+            else
+            {
+                return;
+            }
 
             chargeP1(balance);
         });
@@ -433,6 +449,10 @@ public class ShopView : MonoBehaviour, IView
 
         Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer callback) => {
             waitingView.SetBool("show", false);
+            if (callback == null || callback.userInfo == null)
+            {
+                return;
+            }
             Singleton<APIManager>.Instance.Transaction(0, 5, 6, 0, 0);//charge
             moneySound2.Play();
             Singleton<APIManager>.Instance.UpdateBalance(Singleton<APIManager>.Instance.GetUserId(), balance - 5, (APIManager.UserInfoContainer userInfo) => {
@@ -442,7 +462,10 @@ public class ShopView : MonoBehaviour, IView
             
                 batteryChargeSound.Play();
                 infoBar.glassesImg.sprite = infoBar.glassesOnSprite;
-                infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+                if (userInfo != null && userInfo.userInfo != null)
+                {
+                    infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+                }
             });
         });
     }
@@ -457,6 +480,10 @@ public class ShopView : MonoBehaviour, IView
             if (callback != null && callback.userInfo != null)
             {
                 balance = callback.userInfo.balance;
+            }
+            else
+            {
+                return;
             }
 
             chargeP2(balance);
@@ -475,6 +502,10 @@ public class ShopView : MonoBehaviour, IView
 
         Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer callback) => {
             waitingView.SetBool("show", false);
+            if (callback == null || callback.userInfo == null)
+            {
+                return;
+            }
             Singleton<APIManager>.Instance.Transaction(0, 5, 7, 0, 0);//charge
             moneySound2.Play();
             Singleton<APIManager>.Instance.UpdateBalance(Singleton<APIManager>.Instance.GetUserId(), balance - 5, (APIManager.UserInfoContainer userInfo) => {
@@ -482,7 +513,10 @@ public class ShopView : MonoBehaviour, IView
                 infoBar.p2.SetTrigger("CHARGE");
 
                 batteryChargeSound.Play();
-                infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();                
+                if (userInfo != null && userInfo.userInfo != null)
+                {
+                    infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+                }
                 infoBar.indicatorsImg.sprite = infoBar.indicatorsOnSprite;
             });
         });
@@ -613,10 +647,13 @@ public class ShopView : MonoBehaviour, IView
 
     IEnumerator waitForAd()
     {
-        while (!Advertisement.IsReady(rewardedAdsId))
+        float giveUpTime = Time.realtimeSinceStartup + 10f;
+        while (!Advertisement.IsReady(rewardedAdsId) && Time.realtimeSinceStartup < giveUpTime)
             yield return null;
 
         waitingView.SetBool("show", false);
+        if (!Advertisement.IsReady(rewardedAdsId))
+            yield break;
         ShowOptions options = new ShowOptions();
         options.resultCallback = AdFinished;
         Advertisement.Show(rewardedAdsId, options);

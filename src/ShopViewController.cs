@@ -205,6 +205,10 @@ public class ShopViewController : CanvasController
             {
                 num = callback.userInfo.balance;
             }
+            else
+            {
+                return;
+            }
             chargeBatteries(num);
         });
     }
@@ -221,7 +225,12 @@ public class ShopViewController : CanvasController
         APIManager.Instance.UpdateP1(5, delegate (APIManager.UserInfoContainer callback) 
         {
             GlobalContainer.Instance.waitingView.SetBool("show", false);
+            if (callback == null || callback.userInfo == null)
+            {
+                return;
+            }
             APIManager.Instance.Transaction(0, 5, 6, 0, 0);
+            APIManager.Instance.Transaction(0, 5, 7, 0, 0);
             GlobalContainer.Instance.moneySound2.Play();
             APIManager.Instance.UpdateBalance(APIManager.Instance.GetUserId(), balance - 10, delegate(APIManager.UserInfoContainer userInfo)
             {
@@ -231,7 +240,10 @@ public class ShopViewController : CanvasController
                 GlobalContainer.Instance.infoBar.p2.SetTrigger("CHARGE");
                 GlobalContainer.Instance.batteryChargeSound.Play();
                 GlobalContainer.Instance.infoBar.glassesImg.sprite = GlobalContainer.Instance.infoBar.glassesOnSprite;
-                GlobalContainer.Instance.infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+                if (userInfo != null && userInfo.userInfo != null)
+                {
+                    GlobalContainer.Instance.infoBar.playerBalance.text = userInfo.userInfo.balance.ToString();
+                }
             });
         });
         APIManager.Instance.UpdateP2(5, delegate (APIManager.UserInfoContainer callback) { });

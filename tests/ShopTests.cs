@@ -162,4 +162,50 @@ public class ShopTests
         H.Do("wait 1");
         Assert.False(Global.shop_tutorial_02.isShowed);
     }
+
+    [Fact]
+    public void ChargesTheServerRefusesTakeNoCoinsAndShowNoCharge()
+    {
+        Start(false);
+        Server.StandInServer.State.Change(APIManager.Instance.GetUserId(), u => u.p1 = u.p2 = 2);
+        H.Do("click InfoBar.RefreshInfo");
+        H.Do("click ViewsManager.PresentView ShopView");
+        Assert.True(H.RunUntil(() => H.Presented("ShopView") && H.Screen().Contains("InfoBar/Glasses: 2")), H.Screen());
+        APIManager.Instance.updateP1URL = "missing";
+        APIManager.Instance.updateP2URL = "missing";
+        ShopView shop = Object.FindObjectOfType<ShopView>();
+        foreach (string charge in new[] { "ShopView.ChargeP1", "ShopView.ChargeP2", "ShopView.chargeBatteries" })
+        {
+            H.Do("click " + charge);
+            Assert.True(H.RunUntil(() => !shop.waitingView.GetBool("show") && !Global.waitingView.GetBool("show")), charge);
+            H.Do("wait 2");
+            Assert.Equal(10, User.balance);
+            Assert.DoesNotContain(Server.StandInServer.State.Transactions.ToArray(), t => t.user_id == User.user_id && t.type == 0);
+            Assert.Contains("InfoBar/Balance: 10", H.Screen());
+            Assert.Contains("InfoBar/Glasses: 2", H.Screen());
+        }
+    }
+
+    [Fact]
+    public void RewardedAdThatNeverGetsReadyGivesUpAndHidesTheWaitingView()
+    {
+        Start(false);
+        H.Do("click ViewsManager.PresentView ShopView");
+        Assert.True(H.RunUntil(() => H.Presented("ShopView")));
+        ShopView shop = Object.FindObjectOfType<ShopView>();
+        var showing = typeof(UnityEngine.Advertisements.Advertisement).GetProperty("isShowing");
+        showing.SetValue(null, true);
+        try
+        {
+            H.Do("click ShopView.ShowAds");
+            Assert.True(shop.waitingView.GetBool("show"));
+            Assert.True(H.RunUntil(() => !shop.waitingView.GetBool("show"), 20), H.Screen());
+        }
+        finally
+        {
+            showing.SetValue(null, false);
+        }
+        H.Do("wait 2");
+        Assert.Equal(10, User.balance);
+    }
 }
