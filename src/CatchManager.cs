@@ -272,7 +272,7 @@ public class CatchManager : PhotonSingleton<CatchManager>
                 ShopView.ResetBatteryTriggers(activeBattery);
                 // The active battery starts on the charge count before it is decremented, matching
                 // the "count + 1" triggers that Update sets later.
-                activeBattery.SetTrigger(indicatorsCount);
+                activeBattery.SetTrigger(indicatorsCount.ToString());
 
                 IndicatorsCount = indicatorsCount - 1;
 
@@ -891,15 +891,16 @@ public class CatchManager : PhotonSingleton<CatchManager>
         }
         else
         {
-            // With no placers, the position is random inside the spawn area footprint. The range
-            // runs from min to -min, so it is symmetric about the world origin, not the area
-            // centre; e.g. centre x 0, scale 2, size 10 gives -10..10.
+            // With no placers, the position is random inside the spawn area footprint, around the
+            // area centre; e.g. centre x 5, scale 2, size 10 gives -5..15.
             Bounds bounds = spawnArea.GetComponent<MeshFilter>().mesh.bounds;
 
             float minX = spawnArea.transform.position.x - spawnArea.transform.localScale.x * bounds.size.x * .5f;
             float minZ = spawnArea.transform.position.z - spawnArea.transform.localScale.z * bounds.size.z * .5f;
+            float maxX = spawnArea.transform.position.x + spawnArea.transform.localScale.x * bounds.size.x * .5f;
+            float maxZ = spawnArea.transform.position.z + spawnArea.transform.localScale.z * bounds.size.z * .5f;
 
-            Vector3 spawnPosition = new Vector3(Random.Range(minX, -minX), spawnArea.transform.position.y, Random.Range(minZ, -minZ));
+            Vector3 spawnPosition = new Vector3(Random.Range(minX, maxX), spawnArea.transform.position.y, Random.Range(minZ, maxZ));
             catchItem.transform.position = spawnPosition;
 
             catchItem.transform.LookAt(m_Camera.transform);
@@ -1053,8 +1054,10 @@ public class CatchManager : PhotonSingleton<CatchManager>
 
             float minX = spawnArea.transform.position.x - spawnArea.transform.localScale.x * bounds.size.x * .5f;
             float minZ = spawnArea.transform.position.z - spawnArea.transform.localScale.z * bounds.size.z * .5f;
+            float maxX = spawnArea.transform.position.x + spawnArea.transform.localScale.x * bounds.size.x * .5f;
+            float maxZ = spawnArea.transform.position.z + spawnArea.transform.localScale.z * bounds.size.z * .5f;
 
-            Vector3 spawnPosition = new Vector3(Random.Range(minX, -minX), spawnArea.transform.position.y, Random.Range(minZ, -minZ));
+            Vector3 spawnPosition = new Vector3(Random.Range(minX, maxX), spawnArea.transform.position.y, Random.Range(minZ, maxZ));
             catchItem.transform.position = spawnPosition;
 
             catchItem.transform.LookAt(m_Camera.transform);

@@ -426,10 +426,9 @@ public class CatchView : Photon.PunBehaviour, IView
         Vector3 headPosition = InputTracking.GetLocalPosition(XRNode.Head) + catchManager.m_CameraContainer.transform.position;
         Quaternion headRotation = InputTracking.GetLocalRotation(XRNode.Head);
 
-        // The gaze ray runs along the head's local up axis rotated by the head pose, not its
-        // forward axis. The ray starts at the tracked head offset plus the camera container
-        // position.
-        Vector3 headDirection = InputTracking.GetLocalRotation(XRNode.Head) * Vector3.up;
+        // The gaze ray runs along the head's forward axis rotated by the head pose. The ray starts
+        // at the tracked head offset plus the camera container position.
+        Vector3 headDirection = InputTracking.GetLocalRotation(XRNode.Head) * Vector3.forward;
 
         headDirectionTransform.position = headPosition;
         headDirectionTransform.rotation = headRotation;
@@ -474,11 +473,12 @@ public class CatchView : Photon.PunBehaviour, IView
                 catchManager.m_Camera.fieldOfView = catchScenario.defaultCameraFov;
 
                 // With no placers, the manager reloads with its current item placers, and the
-                // skybox and scene steps below are skipped for this scenario.
+                // skybox and scene steps below are skipped for this scenario; the other scenarios'
+                // scenes are still unloaded.
                 if (catchScenario.placers == null)
                 {
                     catchManager.Reload();
-                    return;
+                    continue;
                 }
                 // The placers array is rebuilt in child order before Reload, so Reload sees only
                 // this scenario's spawn points.

@@ -42,6 +42,11 @@ public class EnemyActivityChecking : MonoBehaviour
         enemyDidAction += OnEnemyDidAction;
     }
 
+    void OnDestroy()
+    {
+        enemyDidAction -= OnEnemyDidAction;
+    }
+
     void OnEnemyDidAction()
     {
         inactiveTimer = 0;
@@ -59,6 +64,7 @@ public class EnemyActivityChecking : MonoBehaviour
             EnemyIsNotActive = inactiveTimer > inactiveTime;
             if (inactiveTimer > disconnectTime)
             {
+                inactiveTimer = 0;
                 PhotonNetwork.Disconnect();
                 PhotonSingleton<PhotonManager>.Instance.gameResultView.forceWin = true;
                 Singleton<ViewsManager>.Instance.PresentView("GameResultView");

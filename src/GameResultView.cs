@@ -436,31 +436,36 @@ public class GameResultView : MonoBehaviour, IView
         }
 
         // A local user not found in the list is shown after everyone else, with rank Count+1 and
-        // score 0. With three or fewer users, it takes the first free row.
+        // its own total score. With three or fewer users, it takes the first free row, which is
+        // activated for it.
         if (!containLocalUser)
         {
             if (users.Count == 0)
             {
-                ratingItem0.SetData((users.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                ratingItem0.gameObject.SetActive(true);
+                ratingItem0.SetData((users.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (users.Count == 1)
             {
                 ratingItem0.SetData("1", users[0].totalScore.ToString(), users[0].totalScore, users[0]);
 
-                ratingItem1.SetData((users.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                ratingItem1.gameObject.SetActive(true);
+                ratingItem1.SetData((users.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (users.Count == 2)
             {
                 ratingItem0.SetData("1", users[0].totalScore.ToString(), users[0].totalScore, users[0]);
                 ratingItem1.SetData("2", users[1].totalScore.ToString(), users[1].totalScore, users[1]);
-                ratingItem2.SetData((users.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                ratingItem2.gameObject.SetActive(true);
+                ratingItem2.SetData((users.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (users.Count == 3)
             {
                 ratingItem0.SetData("1", users[0].totalScore.ToString(), users[0].totalScore, users[0]);
                 ratingItem1.SetData("2", users[1].totalScore.ToString(), users[1].totalScore, users[1]);
                 ratingItem2.SetData("3", users[2].totalScore.ToString(), users[2].totalScore, users[2]);
-                ratingItem3.SetData((users.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                ratingItem3.gameObject.SetActive(true);
+                ratingItem3.SetData((users.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (users.Count > 3)
             {
@@ -468,11 +473,9 @@ public class GameResultView : MonoBehaviour, IView
                 // example, with 10 users the ranks read 1, 2, 10, 11.
                 ratingItem0.SetData("1", users[0].totalScore.ToString(), users[0].totalScore, users[0]);
                 ratingItem1.SetData("2", users[1].totalScore.ToString(), users[1].totalScore, users[1]);
-                // When the local user is missing, only ratingItem0 through ratingItem3 exist, but
-                // with zero to three users one more row is filled than was activated above.
                 ratingItem2.SetData(users.Count.ToString(),
                        users[users.Count - 1].totalScore.ToString(), users[users.Count - 1].totalScore, users[users.Count - 1]);
-                ratingItem3.SetData((users.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                ratingItem3.SetData((users.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
 
         }

@@ -136,10 +136,14 @@ public class GyroController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Saved so the choice carries over to the next Start.
+	/// Saved so the choice carries over to the next Start. Turning it on attaches the gyro as Start
+	/// does.
 	/// </summary>
 	public void SetGyroEnabled(bool value)
 	{
+		if (value && !Input.gyro.enabled) {
+			AttachGyro ();
+		}
 		Input.gyro.enabled = value;
 		PlayerPrefs.SetInt ("GYRO", value ? 1 : 0);
 	}

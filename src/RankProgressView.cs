@@ -101,7 +101,6 @@ public class RankProgressView : MonoBehaviour, IView
             addPoints.text = "+"+difference.ToString() + " очков";
             addPoints.color = positiveScore;
         }
-        addPoints.text = (difference).ToString() + " очков";
         starsPanel.Animate();
         playerPoints.text = Singleton<RankManager>.Instance.TotalScore.ToString() + " очков";
     }

@@ -15,6 +15,6 @@ public class RectTransformLerp : MonoBehaviour
         targetObj.pivot = Vector2.Lerp(targetObj.pivot, targetValues.pivot, t);
         targetObj.sizeDelta = Vector2.Lerp(targetObj.sizeDelta, targetValues.sizeDelta, t);
         targetObj.anchoredPosition = Vector2.Lerp(targetObj.anchoredPosition, targetValues.anchoredPosition, t);
-        targetObj.localScale = Vector2.Lerp(targetObj.localScale, targetValues.localScale, t);
+        targetObj.localScale = Vector3.Lerp(targetObj.localScale, targetValues.localScale, t);
     }
 }

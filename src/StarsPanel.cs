@@ -29,8 +29,9 @@ public class StarsPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// With no pending request it animates from TotalScore. A pending request made with points
-    /// replays those points. The onEnable flag forces one more TotalScore animation.
+    /// With no pending request, or one made without points, it animates from TotalScore. A pending
+    /// request made with points replays those points. The onEnable flag forces one more TotalScore
+    /// animation.
     /// </summary>
     void OnEnable()
     {
@@ -39,6 +40,10 @@ public class StarsPanel : MonoBehaviour
             if (imWaitingWithPoints)
             {
                 Animate(waitingPoints);
+            }
+            else
+            {
+                Animate();
             }
         }
         else

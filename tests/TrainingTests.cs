@@ -129,4 +129,29 @@ public class TrainingTests
         Assert.False(Cm.gameTimerIsOn);
         Assert.Equal(0, PlayerPrefs.GetInt(LocalTrainingView.localTrainings, 0));
     }
+
+    [Fact]
+    public void GyroTurnedOnInTheSettingsAimsTheCameraAsAStartWithTheGyroDoes()
+    {
+        string data = H.NewDataFolder();
+        System.Environment.SetEnvironmentVariable("GAME_GYRO", "1");
+        try
+        {
+            H.Launch(data);
+            H.Do("wait 1");
+            Quaternion gyroStart = Cm.m_Camera.transform.rotation;
+            H.Do("click MainCamera.SetGyroEnabled false");
+
+            H.Launch(data);
+            Assert.False(Input.gyro.enabled);
+            H.Do("click MainCamera.SetGyroEnabled true");
+            H.Do("wait 1");
+            Assert.True(Input.gyro.enabled);
+            Assert.True(Quaternion.Angle(gyroStart, Cm.m_Camera.transform.rotation) < 1, gyroStart + " " + Cm.m_Camera.transform.rotation);
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("GAME_GYRO", null);
+        }
+    }
 }
