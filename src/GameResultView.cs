@@ -374,9 +374,8 @@ public class GameResultView : MonoBehaviour, IView
             return;
         }
 
-        // GetKey fires every frame while the key is held, so a single press can invoke
-        // onBackPressed more than once.
-        if (Input.GetKey(KeyCode.Escape))
+        // GetKeyDown fires once per press, so a single press invokes onBackPressed once.
+        if (Input.GetKeyDown(KeyCode.Escape))
         {
             if (GlobalContainer.Instance.shopViewIsPresented)
             {

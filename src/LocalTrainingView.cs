@@ -126,7 +126,7 @@ public class LocalTrainingView : MonoBehaviour, IView
             return;
         }
 
-        if (Input.GetKey(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape))
         {
             if (GlobalContainer.Instance.shopViewIsPresented)
             {

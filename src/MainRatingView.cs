@@ -357,16 +357,16 @@ public class MainRatingView : PunBehaviour, IView
             if (allUsers.Count == 0)
             {
                 // When the player is not in the list, they are shown one place below the last
-                // user, with 0 points. Example: 3 users puts the player at place 4.
+                // user, with their own total score. Example: 3 users puts the player at place 4.
                 uiRatingItem01.gameObject.SetActive(true);
-                uiRatingItem01.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                uiRatingItem01.SetData((allUsers.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (allUsers.Count == 1)
             {
                 uiRatingItem01.SetData((1).ToString(), allUsers[0].totalScore.ToString(), allUsers[0].totalScore, allUsers[0]);
 
                 uiRatingItem02.gameObject.SetActive(true);
-                uiRatingItem02.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                uiRatingItem02.SetData((allUsers.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (allUsers.Count == 2)
             {
@@ -374,7 +374,7 @@ public class MainRatingView : PunBehaviour, IView
                 uiRatingItem02.SetData((2).ToString(), allUsers[1].totalScore.ToString(), allUsers[1].totalScore, allUsers[1]);
 
                 uiRatingItem03.gameObject.SetActive(true);
-                uiRatingItem03.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                uiRatingItem03.SetData((allUsers.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (allUsers.Count == 3)
             {
@@ -383,7 +383,7 @@ public class MainRatingView : PunBehaviour, IView
                 uiRatingItem03.SetData((3).ToString(), allUsers[2].totalScore.ToString(), allUsers[2].totalScore, allUsers[2]);
 
                 uiRatingItem04.gameObject.SetActive(true);
-                uiRatingItem04.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                uiRatingItem04.SetData((allUsers.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
             else if (allUsers.Count > 3)
             {
@@ -395,7 +395,7 @@ public class MainRatingView : PunBehaviour, IView
                 uiRatingItem03.SetData((allUsers.Count).ToString(), allUsers[allUsers.Count - 1].totalScore.ToString(),
                     allUsers[allUsers.Count - 1].totalScore, allUsers[allUsers.Count - 1]);
 
-                uiRatingItem04.SetData((allUsers.Count + 1).ToString(), 0.ToString(), 0, localUser.userInfo);
+                uiRatingItem04.SetData((allUsers.Count + 1).ToString(), localUser.userInfo.totalScore.ToString(), localUser.userInfo.totalScore, localUser.userInfo);
             }
         }
         //ЕСЛИ ПОЛЬЗОВАТЕЛЬ ЕСТЬ В ТАБЛИЦЕ ЛИДЕРОВ

@@ -205,9 +205,7 @@ public class PlayWithFriendView : PunBehaviour, IView
         {
             if (photonDoingSomething == false)
             {
-                // GetKey repeats while held; requesting the same view again on each frame is
-                // assumed not to cause harm.
-                if (Input.GetKey(KeyCode.Escape))
+                if (Input.GetKeyDown(KeyCode.Escape))
                 {
                     if (Singleton<GlobalContainer>.Instance.shopViewIsPresented == true)
                     {

@@ -87,9 +87,9 @@ public class RandomOrFriendView : Photon.PunBehaviour, IView
     {
         if (IsPresented)
         {
-            // GetKey is true on every frame the key is held, so the back action can fire on
-            // several frames in a row.
-            if (Input.GetKey(KeyCode.Escape) && !Singleton<GlobalContainer>.Instance.shopViewIsPresented)
+            // GetKeyDown is true only on the frame the key goes down, so one press fires the back
+            // action once.
+            if (Input.GetKeyDown(KeyCode.Escape) && !Singleton<GlobalContainer>.Instance.shopViewIsPresented)
             {
                 onBackPressed.Invoke();
                 Singleton<ViewsManager>.Instance.PresentView("StartScreenView");

@@ -114,7 +114,7 @@ public class RankProgressView : MonoBehaviour, IView
         if (IsPresented)
         {
             playerName.text = Singleton<APIManager>.Instance.GetUserName();
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 if(Singleton<GlobalContainer>.Instance.shopViewIsPresented)
                 {

@@ -123,7 +123,7 @@ public class RoomsListView : Photon.PunBehaviour, IView
     {
         if (IsPresented)
         {
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 Singleton<ViewsManager>.Instance.PresentView("RandomOrFriendView");
             }

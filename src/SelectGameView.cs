@@ -70,7 +70,7 @@ public class SelectGameView : MonoBehaviour, IView
             {
                 PhotonNetwork.LeaveRoom();
             }
-            if (Input.GetKey(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 Singleton<ViewsManager>.Instance.PresentView("StartScreenView");
             }

@@ -270,7 +270,7 @@ public class ShopView : MonoBehaviour, IView
 
     private void Update()
     {
-        if (IsPresented && Input.GetKey(KeyCode.Escape))
+        if (IsPresented && Input.GetKeyDown(KeyCode.Escape))
         {
             if (Singleton<GlobalContainer>.Instance.shopViewIsPresented)
             {

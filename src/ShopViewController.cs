@@ -28,7 +28,7 @@ public class ShopViewController : CanvasController
 
 	private void Update()
 	{
-        if(Input.GetKey(KeyCode.Escape))
+        if(Input.GetKeyDown(KeyCode.Escape))
         {
             DismissCanvasController(true, null);
         }
