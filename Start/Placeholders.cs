@@ -1,4 +1,4 @@
-// The scene data that Unity's scene files would hold, part 4: the values the editor gives on its own.
+// The scene data that Unity's scene files would hold: the values the editor gives on its own.
 // Unity's serializer never leaves a serialized string, array, List or [Serializable] class null, and
 // the project's scenes point every reference somewhere. After a scene is built, this pass does the
 // same for the fields the scene code left unset: a reference of a project type goes to the scene's

@@ -1,4 +1,4 @@
-// The scene data that Unity's scene files would hold, part 1: the build list and the helpers the scene
+// The scene data that Unity's scene files would hold: the build list and the helpers the scene
 // code uses. Register gives the engine stand-in a builder per build index; a builder creates the
 // scene's objects as the editor saved them, and Placeholders fills what the code leaves unset.
 // 0 Boot: StartScene. 1 Loading: LoadingScreenManager. 2 Main: the game (ScenesMain.cs, ScenesCatch.cs).

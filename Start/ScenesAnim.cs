@@ -1,4 +1,4 @@
-// The scene data that Unity's scene files would hold, part 5: the animation clips and animator
+// The scene data that Unity's scene files would hold: the animation clips and animator
 // controllers whose events and states the scripts rely on (their curves are art, not here).
 using UnityEngine;
 

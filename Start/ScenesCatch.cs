@@ -1,4 +1,4 @@
-// The scene data that Unity's scene files would hold, part 3: the catching world of the main scene.
+// The scene data that Unity's scene files would hold: the catching world of the main scene.
 // CatchManager with the camera (GyroController, the night-vision camera and effects), the catchable
 // characters (CatchItem, BoxCollider, character and screw animators, particles, outline, board), the
 // catch scenarios with their placers (one per location, plus "dimon_room" for SelectGameView.Single),

@@ -1,4 +1,4 @@
-// The scene data that Unity's scene files would hold, part 2: the main scene (build index 2).
+// The scene data that Unity's scene files would hold: the main scene (build index 2).
 // The managers with their settings (server paths, guest-name lists), ViewsManager with every view
 // (StartScreenView first: the one Init presents), the info bar, task book, avatar and name editor,
 // location select, the shop storyboard, the popups (NoInternetView) and the waiting overlays.
