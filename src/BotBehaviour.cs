@@ -92,8 +92,8 @@ public class BotBehaviour : MonoBehaviour
 
 				// Clamped so an avatar number outside the table falls back to the first or last
 				// texture.
-				int rnd_avatar_key = Mathf.Clamp ( ui.avatar - 1, 0, Singleton<APIManager>.Instance.intAvatars.Length - 1 );
-				Texture2D newTexture = Singleton<APIManager>.Instance.intAvatars [rnd_avatar_key];
+				int avatarIdx = Mathf.Clamp ( ui.avatar - 1, 0, Singleton<APIManager>.Instance.intAvatars.Length - 1 );
+				Texture2D newTexture = Singleton<APIManager>.Instance.intAvatars [avatarIdx];
 
 				if (newTexture != null) {
 					botAvatar = newTexture;
@@ -107,9 +107,9 @@ public class BotBehaviour : MonoBehaviour
 	/// Splits users into bots and humans and picks a random bot; with no bots the name becomes
 	/// "bot_ghost", score 0, and the avatar stays cleared.
 	/// </summary>
-	void OnReceiveAllUserInfo( APIManager.UsersInfoContainer arg0 )
+	void OnReceiveAllUserInfo( APIManager.UsersInfoContainer response )
 	{
-		if (arg0 == null || arg0.users == null || arg0.users.Length == 0 )
+		if (response == null || response.users == null || response.users.Length == 0 )
 		{
 			Debug.Log ("getallusers_04");
 			Singleton<APIManager>.Instance.GetAllUsersInfo (OnReceiveAllUserInfo);
@@ -119,31 +119,31 @@ public class BotBehaviour : MonoBehaviour
 		botAvatar = null;
 		avatarGiver = null;
 
-		List<APIManager.UserInfo> res0 = new List<APIManager.UserInfo> ();
-		List<APIManager.UserInfo> res1 = new List<APIManager.UserInfo> ();
+		List<APIManager.UserInfo> bots = new List<APIManager.UserInfo> ();
+		List<APIManager.UserInfo> humans = new List<APIManager.UserInfo> ();
 
-		foreach (APIManager.UserInfo ui in arg0.users) {
+		foreach (APIManager.UserInfo ui in response.users) {
 
 			if (ui.IsBot ()) {
-				res0.Add (ui);
+				bots.Add (ui);
 			} else {
-				res1.Add (ui);
+				humans.Add (ui);
 			}
 		}
 
-		int r1 = UnityEngine.Random.Range (0,res0.Count);
-		int r2 = UnityEngine.Random.Range (0,res1.Count);
+		int botIdx = UnityEngine.Random.Range (0,bots.Count);
+		int humanIdx = UnityEngine.Random.Range (0,humans.Count);
 
-		botId = res0.Count > 0? res0 [r1].user_id : "bot_ghost";
-		botName = res0.Count > 0? res0 [r1].nickName : "bot_ghost";
-		botScore = res0.Count > 0? res0 [r1].totalScore : 0;
+		botId = bots.Count > 0? bots [botIdx].user_id : "bot_ghost";
+		botName = bots.Count > 0? bots [botIdx].nickName : "bot_ghost";
+		botScore = bots.Count > 0? bots [botIdx].totalScore : 0;
 
-		if (res0.Count == 0) {
+		if (bots.Count == 0) {
 			return;
 		}
 
 		// Not clamped like UpdateBot, so an avatar of 0 throws.
-		Texture2D newTexture = Singleton<APIManager>.Instance.intAvatars [res0[r1].avatar-1];
+		Texture2D newTexture = Singleton<APIManager>.Instance.intAvatars [bots[botIdx].avatar-1];
 
 		if (newTexture != null) {
 			botAvatar = newTexture;
@@ -153,14 +153,14 @@ public class BotBehaviour : MonoBehaviour
 	/// <summary>
 	/// Only one avatar load runs at a time; a new profile cancels the previous wait.
 	/// </summary>
-	private void GoogleUserLoaded(IUserProfile[] obj)
+	private void GoogleUserLoaded(IUserProfile[] profiles)
 	{
-		if (obj == null || obj.Length == 0)
+		if (profiles == null || profiles.Length == 0)
 		{
 			return;
 		}
 
-		avatarGiver = obj[0];
+		avatarGiver = profiles[0];
 
 		if (loadAvatarCoroutine != null)
 		{
