@@ -52,7 +52,7 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
     {
     }
 
-    private void LoginFailedAlert_OnComplete(int obj)
+    private void LoginFailedAlert_OnComplete(int buttonIndex)
     {
         Application.Quit();
     }
@@ -80,7 +80,6 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
 
     private void GameServices_UserLoginSucceeded()
     {
-        ILocalUser localUser = GameServices.LocalUser;
 
 
     }
@@ -94,9 +93,9 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         return MaxPlayersPerRoom;
     }
 
-    private void JerryAlert_OnComplete(int obj)
+    private void JerryAlert_OnComplete(int buttonIndex)
     {
-        if (obj == 0)
+        if (buttonIndex == 0)
         {
             jerryApply = jerryAvatar;
             PlayerAvatarLoaded();
@@ -197,9 +196,9 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         }
         else
         {
-            FakePlayer.FakePlayerInfo playerInfo = FakePlayer.Instance.GetFakePlayerInfo();
+            FakePlayer.FakePlayerInfo fakePlayerInfo = FakePlayer.Instance.GetFakePlayerInfo();
 
-            APIManager.Instance.UpdateNickName(playerInfo.userId, playerInfo.userName);
+            APIManager.Instance.UpdateNickName(fakePlayerInfo.userId, fakePlayerInfo.userName);
         }
 
         GetPomogators();
@@ -290,7 +289,7 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         }
     }
 
-    private void PlayerDisconnectedManuallyAlert_OnComplete(int obj)
+    private void PlayerDisconnectedManuallyAlert_OnComplete(int buttonIndex)
     {
     }
 
