@@ -115,13 +115,13 @@ public class PlayWithFriendView : PunBehaviour, IView
         // Three random decimal digits give 1000 possible codes, 000 to 999, with leading zeros
         // kept; two hosts drawing the same code collide, and a failed create re-enables the
         // buttons.
-        string data = "0123456789";
+        string digits = "0123456789";
         string roomCode = string.Empty;
 
         for (int i = 0; i < 3; i++)
         {
-            char cc = data[Random.Range(0, data.Length)];
-            roomCode += cc.ToString();
+            char digit = digits[Random.Range(0, digits.Length)];
+            roomCode += digit.ToString();
         }
 
         var roomOps = new RoomOptions();
