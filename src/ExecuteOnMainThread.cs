@@ -13,16 +13,16 @@ public class ExecuteOnMainThread : MonoBehaviour
     {
         lock (Lock)
         {
-            var ob = new ThreadAction { Action = action, IsReady = false, StopOnTimeScale = stopOnTimeScale, GroupName = groupName };
+            var threadAction = new ThreadAction { Action = action, IsReady = false, StopOnTimeScale = stopOnTimeScale, GroupName = groupName };
             if (delay <= 0f)
             {
-                ob.IsReady = true;
+                threadAction.IsReady = true;
             }
             else
             {
-                ob.Start(delay);
+                threadAction.Start(delay);
             }
-            _actions.Add(ob);
+            _actions.Add(threadAction);
         }
     }
 
