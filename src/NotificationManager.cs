@@ -56,7 +56,7 @@ public class NotificationManager : MonoBehaviour
 
                 foreach (var notif in response.pushes)
                 {
-                    DateTime time = nextCycleTime.AddDays((double)notif.day);
+                    DateTime time = nextCycleTime.AddDays(notif.day);
                     Debug.Log("Shelude notification");
                     string body = Localization.Text(notif.text, notif.text_eng, notif.text_chn);
                     string title = Localization.Text(notif.title, notif.title_eng, notif.title_chn);
