@@ -3,7 +3,7 @@ using TMPro;
 
 public class PhotonTestPlayer : Photon.MonoBehaviour, IPunObservable
 {
-    private Quaternion netPos;
+    private Quaternion netRotation;
 
     int playerScore = 0;
 
@@ -34,7 +34,7 @@ public class PhotonTestPlayer : Photon.MonoBehaviour, IPunObservable
 
     public void netPlayerBehaviour()
     {
-        transform.localRotation = Quaternion.Lerp(transform.localRotation, netPos, Time.deltaTime * 8f);
+        transform.localRotation = Quaternion.Lerp(transform.localRotation, netRotation, Time.deltaTime * 8f);
         CatchManager.Instance.catchView.enemyScore.text = playerScore.ToString();
         CatchManager.Instance.lastEnemyScore = playerScore;
     }
@@ -56,7 +56,7 @@ public class PhotonTestPlayer : Photon.MonoBehaviour, IPunObservable
         }
         else
         {
-            netPos = (Quaternion)stream.ReceiveNext();
+            netRotation = (Quaternion)stream.ReceiveNext();
             playerScore = (int)stream.ReceiveNext();
             CatchManager.Instance.netTimer = (float)stream.ReceiveNext();
             CatchManager.Instance.waitingForGameView.netTimer = (float)stream.ReceiveNext();
