@@ -813,10 +813,9 @@ public class CatchManager : PhotonSingleton<CatchManager>
         // so exactly one is visible and each can be tapped again.
         foreach (var item in m_CatchItems)
         {
-            Component component = item;
-            component.gameObject.SetActive(false);
+            item.gameObject.SetActive(false);
 
-            component.GetComponent<BoxCollider>().enabled = true;
+            item.GetComponent<BoxCollider>().enabled = true;
         }
 
         catchItem.gameObject.SetActive(true);
@@ -976,10 +975,9 @@ public class CatchManager : PhotonSingleton<CatchManager>
 
         foreach (var item in m_CatchItems)
         {
-            Component component = item;
-            component.gameObject.SetActive(false);
+            item.gameObject.SetActive(false);
 
-            component.GetComponent<BoxCollider>().enabled = true;
+            item.GetComponent<BoxCollider>().enabled = true;
         }
 
         catchItem.gameObject.SetActive(true);
