@@ -23,7 +23,7 @@ public class StarsPanel : MonoBehaviour
     {
     }
 
-    private void Instance_LocalUserScoreLoaded(bool arg0)
+    private void Instance_LocalUserScoreLoaded(bool loaded)
     {
         Animate();
     }
@@ -105,8 +105,8 @@ public class StarsPanel : MonoBehaviour
         // gap gives index -1, so the fill is 0.
         var userRank = Singleton<RankManager>.Instance.GetUserRankIdx(Singleton<RankManager>.Instance.TotalScore) + 1;
         float f = userRank;
-        var fLength = Singleton<RankManager>.Instance.rankTable.Length;
-        var targetValue = f/ fLength;
+        var rankCount = Singleton<RankManager>.Instance.rankTable.Length;
+        var targetValue = f/ rankCount;
         while (time <= duration)
         {
             float t = time / duration;
@@ -125,8 +125,8 @@ public class StarsPanel : MonoBehaviour
         float duration = 1.25f;
         var userRank = Singleton<RankManager>.Instance.GetUserRankIdx(points) + 1;
         float f = userRank;
-        var fLength = Singleton<RankManager>.Instance.rankTable.Length;
-        var targetValue = f / fLength;
+        var rankCount = Singleton<RankManager>.Instance.rankTable.Length;
+        var targetValue = f / rankCount;
         while (time <= duration)
         {
             float t = time / duration;
