@@ -55,7 +55,7 @@ public class LocationSelectView2 : MonoBehaviour
     /// <summary>
     /// The unlocked id is ignored; every item's lock and selection state is recomputed.
     /// </summary>
-    void Instance_LocationUnlocked(int obj)
+    void Instance_LocationUnlocked(int locationId)
     {
         for (int i = 0; i < locations.Length; i++)
         {

@@ -252,7 +252,7 @@ public class ShopViewController : CanvasController
         APIManager.Instance.UpdateP2(5, delegate (APIManager.UserInfoContainer callback) { });
     }
 
-    private void Instance_LocationUnlocked(int arg0)
+    private void Instance_LocationUnlocked(int locationId)
     {
         if (!GlobalContainer.Instance.shop_tutorial_02.isFinished())
         {

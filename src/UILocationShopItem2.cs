@@ -20,7 +20,7 @@ public class UILocationShopItem2 : MonoBehaviour
         }
     }
 
-    private void DataReceived(LocationsManager.LocationArray arg0)
+    private void DataReceived(LocationsManager.LocationArray locationArray)
     {
         foreach (var item in Singleton<LocationsManager>.Instance.Locations)
         {
