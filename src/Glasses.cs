@@ -21,9 +21,9 @@ public class Glasses : MonoBehaviour
         PhotonSingleton<CatchManager>.Instance.nightVision2.enabled = PhotonSingleton<CatchManager>.Instance.ZoomEnabled;
         PhotonSingleton<CatchManager>.Instance.nightVisionCamera.enabled = PhotonSingleton<CatchManager>.Instance.ZoomEnabled;
         PhotonSingleton<CatchManager>.Instance.nightVisionSound.Play();
-        foreach (CatchItem i in PhotonSingleton<CatchManager>.Instance.m_CatchItems)
+        foreach (CatchItem item in PhotonSingleton<CatchManager>.Instance.m_CatchItems)
         {
-            i.outline.enabled = PhotonSingleton<CatchManager>.Instance.ZoomEnabled;
+            item.outline.enabled = PhotonSingleton<CatchManager>.Instance.ZoomEnabled;
         }
 
     }
