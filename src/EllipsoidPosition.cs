@@ -14,11 +14,11 @@ public class EllipsoidPosition : MonoBehaviour {
 
     float MCos(float value)
     {
-        return Mathf.Cos(0.017453292f * value);
+        return Mathf.Cos(Mathf.Deg2Rad * value);
     }
 
     float MSin(float value)
     {
-        return Mathf.Sin(0.017453292f * value);
+        return Mathf.Sin(Mathf.Deg2Rad * value);
     }
 }

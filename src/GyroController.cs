@@ -123,16 +123,16 @@ public class GyroController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Takes degrees; 0.017453292 is pi over 180.
+	/// Takes degrees.
 	/// </summary>
 	private float MCos(float value)
 	{
-		return Mathf.Cos (value * 0.017453292f);
+		return Mathf.Cos (value * Mathf.Deg2Rad);
 	}
 
 	private float MSin(float value)
 	{
-		return Mathf.Sin (value * 0.017453292f);
+		return Mathf.Sin (value * Mathf.Deg2Rad);
 	}
 
 	/// <summary>
