@@ -20,10 +20,10 @@ public class LocImg : MonoBehaviour
 
     public void UpdateLang()
     {
-        Image text = GetComponent<Image>();
+        Image image = GetComponent<Image>();
 
         // Without an Image nothing happens, and the language key is not written either.
-        if (text == null)
+        if (image == null)
             return;
 
         if(PlayerPrefs.HasKey(Localization.CUR_LOC))
@@ -33,16 +33,16 @@ public class LocImg : MonoBehaviour
             switch (loc)
             {
                 case Localization.RU:
-                    text.sprite = ru;
+                    image.sprite = ru;
                     return;
                 case Localization.ENG:
-                    text.sprite = en;
+                    image.sprite = en;
                     return;
                 case Localization.CHN:
-                    text.sprite = ch;
+                    image.sprite = ch;
                     return;
                 default:
-                    text.sprite = ru;
+                    image.sprite = ru;
                     return;
             }
         }
@@ -51,22 +51,22 @@ public class LocImg : MonoBehaviour
             if(Application.systemLanguage == SystemLanguage.Russian)
             {
                 PlayerPrefs.SetString(Localization.CUR_LOC, Localization.RU);
-                text.sprite = ru;
+                image.sprite = ru;
             }
             else if(Application.systemLanguage == SystemLanguage.English)
             {
                 PlayerPrefs.SetString(Localization.CUR_LOC, Localization.ENG);
-                text.sprite = en;
+                image.sprite = en;
             }
             else if(Application.systemLanguage == SystemLanguage.Chinese || Application.systemLanguage == SystemLanguage.ChineseSimplified || Application.systemLanguage == SystemLanguage.ChineseTraditional)
             {
                 PlayerPrefs.SetString(Localization.CUR_LOC, Localization.CHN);
-                text.sprite = ch;
+                image.sprite = ch;
             }
             else
             {
                 PlayerPrefs.SetString(Localization.CUR_LOC, Localization.RU);
-                text.sprite = ru;
+                image.sprite = ru;
             }
         }
         PlayerPrefs.Save();
