@@ -114,9 +114,9 @@ public class RankManager : Singleton<RankManager>
         Singleton<APIManager>.Instance.GetRanks(RanksReceived);
     }
 
-    private void RankManager_LocalUserScoreLoaded(bool arh0)
+    private void RankManager_LocalUserScoreLoaded(bool loaded)
     {
-        if(arh0)
+        if(loaded)
         {
             LoadAllUsersScores();
         }
@@ -169,15 +169,15 @@ public class RankManager : Singleton<RankManager>
         }
         rankTable = userRanks.ToArray();
 
-        var userRank1 = GetUserRank(totalScore);
+        var playerRank = GetUserRank(totalScore);
         // If the player's score is in no rank or the rank has no config, the bot and match
         // settings keep their previous values.
-        if(userRank1 == null || userRank1.config == null)
+        if(playerRank == null || playerRank.config == null)
         {
             return;
         }
 
-        var config = userRank1.config;
+        var config = playerRank.config;
         botBehaviour.catchManager.gameTime = config.match_time;
         // Both wait bounds share bot_time0 as a base, e.g. bot_time0 2, bot_time1 1, bot_time2 3
         // gives a range of 3 to 5.
@@ -437,22 +437,22 @@ public class RankManager : Singleton<RankManager>
 
             // Users are matched by userID. An existing entry takes the totals rebuilt from all
             // scores so far and its rating is recomputed instead of gaining a second row.
-            var flag = false;
-            foreach (var userScore1 in usersScores)
+            var found = false;
+            foreach (var storedScore in usersScores)
             {
-                if(userScore1.userID == userID)
+                if(storedScore.userID == userID)
                 {
-                    flag = true;
-                    userScore1.totalGames = userScore.totalGames;
-                    userScore1.wins = userScore.wins;
-                    userScore1.defeats = userScore.defeats;
-                    userScore1.draws = userScore.draws;
-                    userScore1.catchedFixies = userScore.catchedFixies;
-                    userScore1.nullDefeats = userScore.nullDefeats;
-                    userScore1.totalScore = Singleton<RankManager>.Instance.ratingTableCalculator.GetScore(userScore1.totalGames, userScore1.catchedFixies, userScore1.wins, userScore1.defeats, userScore1.draws, userScore1.nullDefeats);
+                    found = true;
+                    storedScore.totalGames = userScore.totalGames;
+                    storedScore.wins = userScore.wins;
+                    storedScore.defeats = userScore.defeats;
+                    storedScore.draws = userScore.draws;
+                    storedScore.catchedFixies = userScore.catchedFixies;
+                    storedScore.nullDefeats = userScore.nullDefeats;
+                    storedScore.totalScore = Singleton<RankManager>.Instance.ratingTableCalculator.GetScore(storedScore.totalGames, storedScore.catchedFixies, storedScore.wins, storedScore.defeats, storedScore.draws, storedScore.nullDefeats);
                 }
             }
-            if(!flag) { usersScores.Add(userScore); }
+            if(!found) { usersScores.Add(userScore); }
 
             // Re-sorted by rating, highest first, after every user, so the saved file is always
             // ordered.
