@@ -43,8 +43,8 @@ public class UILocationSelectItem : MonoBehaviour {
         Singleton<LocationsManager>.Instance.UnlockLocation(apiId, cost);
     }
 
-    private void OnLocationUnlocked(int arg0) {
-        if (arg0 == apiId) UpdateState(null);
+    private void OnLocationUnlocked(int locationId) {
+        if (locationId == apiId) UpdateState(null);
     }
 
     /// <summary>
