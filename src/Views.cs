@@ -25,10 +25,10 @@ public class ViewsManager : Singleton<ViewsManager>
     /// </summary>
     private void Awake ()
     {
-        foreach (GameObject gameObject in views)
+        foreach (GameObject viewObject in views)
         {
-            IView component = gameObject.GetComponent<IView> ();
-            component.Init();
+            IView view = viewObject.GetComponent<IView> ();
+            view.Init();
         }
     }
 
@@ -43,12 +43,12 @@ public class ViewsManager : Singleton<ViewsManager>
     {
         for (int i = 0; i < views.Length; i++)
         {
-            IView component = views [i].GetComponent<IView> ();
+            IView view = views [i].GetComponent<IView> ();
 
-            if (component.IsInitialView)
+            if (view.IsInitialView)
             {
                 views [i].SetActive (true);
-                component.Present ();
+                view.Present ();
                 break;
             }
         }
@@ -61,8 +61,6 @@ public class ViewsManager : Singleton<ViewsManager>
     {
         for (int i = 0; i < views.Length; i++)
         {
-            IView component = views [i].GetComponent<IView> ();
-
             if (views [i].GetComponent<Animation> ().isPlaying)
             {
                 return true;
@@ -79,34 +77,33 @@ public class ViewsManager : Singleton<ViewsManager>
             return;
         }
         Resources.UnloadUnusedAssets();
-        foreach (GameObject gameObject in views)
+        foreach (GameObject viewObject in views)
         {
-            IView component = gameObject.GetComponent<IView>();
-            Animation component2 = gameObject.GetComponent<Animation>();
+            Animation viewAnimation = viewObject.GetComponent<Animation>();
 
-            if (component2.isPlaying)
+            if (viewAnimation.isPlaying)
             {
-                component2.Stop();
-                component2.Play("ViewClose");
+                viewAnimation.Stop();
+                viewAnimation.Play("ViewClose");
             }
         }
 
         int i = 0;
         // Presents the view with the matching ID and closes every other presented view.
-        foreach (GameObject gameObject2 in views)
+        foreach (GameObject viewObject in views)
         {
-            IView component3 = gameObject2.GetComponent<IView>();
-            if (component3.ViewID == viewID)
+            IView view = viewObject.GetComponent<IView>();
+            if (view.ViewID == viewID)
             {
-                if (!component3.IsPresented)
+                if (!view.IsPresented)
                 {
                     views[i].SetActive(true);
-                    component3.Present();
+                    view.Present();
                 }
             }
-            else if (component3.IsPresented)
+            else if (view.IsPresented)
             {
-                component3.Close();
+                view.Close();
             }
 
             i++;
