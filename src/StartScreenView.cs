@@ -265,7 +265,7 @@ public class StartScreenView : MonoBehaviour, IView {
         if (obj.Name == "Выгодное предложение") inviteFriendButton.SetActive(false);
     }
 
-    private void Instance_LocationUnlocked(int arg0) {
+    private void Instance_LocationUnlocked(int locationId) {
         if (!locationSelectMode) {
             return;
         }
@@ -275,9 +275,9 @@ public class StartScreenView : MonoBehaviour, IView {
     /// Copies the selected location's sprite to every background image and stores its name as the
     /// current location; objects without UILocationSelectItem are ignored.
     /// </summary>
-    private void onLocationChange(GameObject arg0)
+    private void onLocationChange(GameObject selectedItem)
     {
-        UILocationSelectItem uILocationSelectItem = arg0.GetComponent<UILocationSelectItem>();
+        UILocationSelectItem uILocationSelectItem = selectedItem.GetComponent<UILocationSelectItem>();
         if (uILocationSelectItem == null)
         {
             return;
@@ -477,10 +477,10 @@ public class StartScreenView : MonoBehaviour, IView {
                 // With no current clip the name stays empty, matches none of the suffixes and the
                 // app quits.
                 string animationName = string.Empty;
-                AnimatorClipInfo[] currentAnimatorClipInfo2 = tutorialAnimator.GetCurrentAnimatorClipInfo(0);
-                if (currentAnimatorClipInfo2.Length != 0)
+                AnimatorClipInfo[] currentClipInfo = tutorialAnimator.GetCurrentAnimatorClipInfo(0);
+                if (currentClipInfo.Length != 0)
                 {
-                    animationName = currentAnimatorClipInfo2[0].clip.name;
+                    animationName = currentClipInfo[0].clip.name;
                 }
 
                 // Clips ending in FadeIn, loop or _1 mean a tutorial slide is on screen, so Escape
@@ -510,16 +510,15 @@ public class StartScreenView : MonoBehaviour, IView {
             var serverDate = localDate;
             // If parsing fails, serverDate becomes DateTime.MinValue, which gives a very large
             // offset.
-            var convertedDate = DateTime.TryParseExact(JsonUtility.FromJson<APIManager.ServerTme>(response).date, "dd.MM.y HH:mm:ss", null, DateTimeStyles.None, out serverDate);
-            var greaterThan = serverDate > localDate;
+            DateTime.TryParseExact(JsonUtility.FromJson<APIManager.ServerTme>(response).date, "dd.MM.y HH:mm:ss", null, DateTimeStyles.None, out serverDate);
             // Example: local 15:00 and server 12:00 give 3.0 hours, rounded to 3.
             var difference = (localDate - serverDate).TotalHours;
             int roundHours = Mathf.RoundToInt((float)difference);
 
             Debug.Log("DIFFERENCE: " + roundHours.ToString() + "(" + difference.ToString() + ")");
 
-            Singleton<APIManager>.Instance.Registry(roundHours, response1 => {
-                if (response1 == null || response1.userInfo == null) {
+            Singleton<APIManager>.Instance.Registry(roundHours, registryResponse => {
+                if (registryResponse == null || registryResponse.userInfo == null) {
                     Debug.Log("START_SCREEN_VIEW : REGISTRY() : ERROR : TRY_AGAIN()");
 
                     Singleton<APIManager>.Instance.Retry(this, attempt, () => Registry(attempt + 1));
@@ -554,7 +553,7 @@ public class StartScreenView : MonoBehaviour, IView {
                 // run.
                 var firstDatetimeString = PlayerPrefs.GetString ("PREFS_FIRST_START_DATE", DateTime.Now.ToString ("dd.MM.yyyy HH:mm:ss"));
                 var firstDatetime = DateTime.Now;
-                var convertedFirstDt = DateTime.TryParseExact (firstDatetimeString, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.None, out firstDatetime);
+                DateTime.TryParseExact (firstDatetimeString, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.None, out firstDatetime);
 
                 var timeSpan = DateTime.Now - firstDatetime;
                 var invitationTime = 24 * 60 * 60; // 24 hours
