@@ -57,10 +57,10 @@ public class RoomsListView : Photon.PunBehaviour, IView
 
     public void LoadRooms()
     {
-        int childs = m_roomListContainer.childCount;
+        int childCount = m_roomListContainer.childCount;
         // The child count is read once; Destroy takes effect at the end of the frame, so indexes
         // stay valid during the loop.
-        for (int i = 0; i < childs; i++)
+        for (int i = 0; i < childCount; i++)
         {
             Destroy(m_roomListContainer.GetChild(i).gameObject);
         }
@@ -72,8 +72,8 @@ public class RoomsListView : Photon.PunBehaviour, IView
             // Only rooms with one player waiting are listed, since each room holds at most two.
             if (roomInfo.PlayerCount == 1)
             {
-                GameObject ins = Instantiate(m_uiRoomListItem, m_roomListContainer);
-                ins.GetComponent<UIRoomListItem_001>().RoomName = roomInfo.Name;
+                GameObject roomListItem = Instantiate(m_uiRoomListItem, m_roomListContainer);
+                roomListItem.GetComponent<UIRoomListItem_001>().RoomName = roomInfo.Name;
             }
         }
     }
