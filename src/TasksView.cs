@@ -101,7 +101,7 @@ public class TasksView : MonoBehaviour
         Singleton<UserTasksManager>.Instance.onTasksCount += Instance_onTasksCount;
     }
 
-    private void Instance_onTasksCount(int arg0)
+    private void Instance_onTasksCount(int tasksCount)
     {
         if (!waitForTasks) { return; }
         waitForTasks = false;
