@@ -104,14 +104,14 @@ public class TutorialStage1 : MonoBehaviour {
   private void Update() {
     // Assumes only one of the two is active: nolik while it is, simka after it is hidden.
     var visibleChar = nolik.activeSelf ? nolik : simka;
-    var screenPos = m_camera.WorldToViewportPoint(visibleChar.transform.position);
+    var viewportPos = m_camera.WorldToViewportPoint(visibleChar.transform.position);
     var screenPoint = m_camera.WorldToScreenPoint(visibleChar.transform.position);
     // z > 0 rules out points behind the camera, whose viewport x and y can still fall inside 0..1.
-    bool isInside = screenPos.z > 0f && 
-      screenPos.x > 0f && 
-      screenPos.x < 1.0f && 
-      screenPos.y > 0f && 
-      screenPos.y < 1.0f;
+    bool isInside = viewportPos.z > 0f && 
+      viewportPos.x > 0f && 
+      viewportPos.x < 1.0f && 
+      viewportPos.y > 0f && 
+      viewportPos.y < 1.0f;
     animator.SetBool("isInside", isInside);
     if (isInside) {
       insideScreenIndicator.transform.position = screenPoint;
@@ -181,8 +181,8 @@ public class TutorialStage1 : MonoBehaviour {
     // Returns both targets to the normal off-screen panel and arrow sprite.
     nolikTarget.CustomIndicatorPanel = defaultOffScreenIndicator;
     simkaTarget.CustomIndicatorPanel = defaultOffScreenIndicator;
-    var childsCount = indicators.transform.childCount;
-    for (var i = 0; i < childsCount; i++) {
+    var childCount = indicators.transform.childCount;
+    for (var i = 0; i < childCount; i++) {
       // Children without this path or an Image are skipped.
       var image_arrow = indicators.transform.GetChild(i).Find("OffScreen/Image_Arrow");
       if (image_arrow != null) {
