@@ -459,10 +459,10 @@ public class CatchView : Photon.PunBehaviour, IView
     {
         for (int i = 0; i < catchScenarios.Length; i++)
         {
-            var c = catchScenarios[i];
-            if (c.name == name)
+            var scenario = catchScenarios[i];
+            if (scenario.name == name)
             {
-                catchScenario = c;
+                catchScenario = scenario;
                 catchManager.gyroController.lowPassFilterFactor = catchScenario.gyroSmooth;
                 catchManager.gyroController.useEllipsoidPositioning = catchScenario.useEllipsoidCamera;
 
@@ -498,7 +498,7 @@ public class CatchView : Photon.PunBehaviour, IView
                     // A scenario flagged loadScene is added on top of the current scenes, never
                     // replacing them, and only when it is not already loaded, so picking the same
                     // scenario twice does not load it twice.
-                    var scene = SceneManager.GetSceneByBuildIndex(c.sceneIdx);
+                    var scene = SceneManager.GetSceneByBuildIndex(scenario.sceneIdx);
                     if (!scene.isLoaded)
                     {
                         SceneManager.LoadScene(catchScenario.sceneIdx, LoadSceneMode.Additive);
@@ -506,13 +506,13 @@ public class CatchView : Photon.PunBehaviour, IView
                 }
 
             }
-            else if (c.loadScene)
+            else if (scenario.loadScene)
             {
-                var scene = SceneManager.GetSceneByBuildIndex(c.sceneIdx);
+                var scene = SceneManager.GetSceneByBuildIndex(scenario.sceneIdx);
                 if (scene.isLoaded)
                 {
-                    Debug.Log("UNLOAD SCENE: " + c.sceneIdx);
-                    SceneManager.UnloadSceneAsync(c.sceneIdx);
+                    Debug.Log("UNLOAD SCENE: " + scenario.sceneIdx);
+                    SceneManager.UnloadSceneAsync(scenario.sceneIdx);
                 }
             }
         }
