@@ -320,25 +320,25 @@ public class GameResultView : MonoBehaviour, IView
     /// Replies that arrive after the view has closed are dropped, so a late retry does not touch a
     /// hidden screen.
     /// </summary>
-    private void OnReceiveUserInfo(APIManager.UserInfoContainer arg0)
+    private void OnReceiveUserInfo(APIManager.UserInfoContainer response)
     {
         if (!IsPresented)
         {
             return;
         }
-        starsPanel.Animate(arg0.userInfo.totalScore);
+        starsPanel.Animate(response.userInfo.totalScore);
         // The delta against the score saved before the game. For example, 1250 - 1200 shows "+50".
         // Negative values keep their own minus sign, and zero shows "0".
-        int preAdd = arg0.userInfo.totalScore- RankManager.Instance.preGameScore;
-        addPoints.text = preAdd.ToString();
-        if (preAdd>0)
+        int pointsDelta = response.userInfo.totalScore- RankManager.Instance.preGameScore;
+        addPoints.text = pointsDelta.ToString();
+        if (pointsDelta>0)
         {
             addPoints.text = "+" + addPoints.text;
         }
         Debug.Log("getallusers_05");
-        GetUsers(arg0);
+        GetUsers(response);
         // The task event receives a 1-based rank.
-        int userRankIdx = RankManager.Instance.GetUserRankIdx(arg0.userInfo.totalScore);
+        int userRankIdx = RankManager.Instance.GetUserRankIdx(response.userInfo.totalScore);
         UserTasksManager.Instance.SendEvent(9, userRankIdx + 1);
     }
 
@@ -390,9 +390,9 @@ public class GameResultView : MonoBehaviour, IView
     /// Users are sorted by totalScore from high to low. Rows beyond the user count are hidden, and
     /// the local user is matched by nickName only. The last match wins if names repeat.
     /// </summary>
-    private void CalculateRatingTable(APIManager.UsersInfoContainer array, APIManager.UserInfoContainer localUser)
+    private void CalculateRatingTable(APIManager.UsersInfoContainer usersInfo, APIManager.UserInfoContainer localUser)
     {
-        APIManager.UsersInfoContainer userArray = array;
+        APIManager.UsersInfoContainer userArray = usersInfo;
         if (userArray == null || userArray.users == null)
         {
             userArray = new APIManager.UsersInfoContainer();
