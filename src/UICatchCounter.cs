@@ -14,12 +14,12 @@ public class UICatchCounter : MonoBehaviour
         m_Text.text = m_CatchManager.CatchCount.ToString();
     }
 
-    private void OnCatchManager_PropertyChanged(string arg0, object arg1)
+    private void OnCatchManager_PropertyChanged(string propertyName, object value)
     {
-        if (arg0 == "CATCH_COUNT")
+        if (propertyName == CatchManager.CATCH_COUNT)
         {
             // The value sent with "CATCH_COUNT" must be a boxed int, or this cast throws.
-            var count = (int)arg1;
+            var count = (int)value;
             m_Text.text = count.ToString();
         }
     }
