@@ -28,14 +28,14 @@ public class UILocationShopItem : MonoBehaviour
     /// </summary>
     public void Init()
     {
-        Singleton<LocationsManager>.Instance.SendDataToUIItems += DataReceived; ;
+        Singleton<LocationsManager>.Instance.SendDataToUIItems += DataReceived;
     }
     public void DeInit()
     {
         Singleton<LocationsManager>.Instance.SendDataToUIItems -= DataReceived;
     }
 
-    private void DataReceived(LocationsManager.LocationArray arg0)
+    private void DataReceived(LocationsManager.LocationArray locations)
     {
         foreach (var item in Singleton<LocationsManager>.Instance.Locations)
         {
