@@ -186,12 +186,12 @@ public class RandomOrFriendView : Photon.PunBehaviour, IView
                 // Builds a three-digit code from this string, so there are only 1000 possible
                 // names; a name already in use makes creation fail and re-enables the close
                 // button.
-                string text = "0123456789";
+                string digits = "0123456789";
 
                 roomName = string.Empty;
                 for (int i = 0; i < 3; i++)
                 { 
-                    roomName += text[UnityEngine.Random.Range(0, text.Length)];
+                    roomName += digits[UnityEngine.Random.Range(0, digits.Length)];
                 }
                 RoomOptions roomOptions = new RoomOptions();
                 // Two players per room: the host and one invited friend.
