@@ -43,21 +43,21 @@ public class UITaskProgressItem : MonoBehaviour
 	{
 		float time = 0;
 		float duration = 1.0f;
-		float pr = (float)userTask.count / task.final_count;
+		float targetFill = (float)userTask.count / task.final_count;
 		while (time <= duration)
 		{
-			float pr2 = time / duration;
-			progress.fillAmount = Mathf.Lerp(0f, pr, pr2);
+			float t = time / duration;
+			progress.fillAmount = Mathf.Lerp(0f, targetFill, t);
 
-			int val = (int)Mathf.Lerp(0, userTask.count, pr2);
+			int shownCount = (int)Mathf.Lerp(0, userTask.count, t);
 
-			progressValue.text = val.ToString() + "/" + task.final_count.ToString();
+			progressValue.text = shownCount.ToString() + "/" + task.final_count.ToString();
 
 			time += Time.deltaTime;
 			yield return null;
 		}
 
-		progress.fillAmount = pr;
+		progress.fillAmount = targetFill;
 		progressValue.text = userTask.count.ToString() + "/" + task.final_count.ToString();
 	}
 
@@ -96,8 +96,7 @@ public class UITaskProgressItem : MonoBehaviour
 		}
 
 		Localization.CustomText(descr, task.description_ru, task.description_eng, task.description_chn);
-		float pr = (float)userTask.count / (float)task.final_count;
-		progress.fillAmount = pr;
+		progress.fillAmount = (float)userTask.count / task.final_count;
 		progressValue.text = userTask.count.ToString() + "/" + task.final_count.ToString();
 		reward.text = "+" + task.reward.ToString();
 
