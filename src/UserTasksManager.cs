@@ -396,12 +396,12 @@ public class UserTasksManager : Singleton<UserTasksManager>
 
 		// Пробуем забрать награду
 		string uid = Singleton<APIManager>.Instance.GetUserId();
-		Singleton<APIManager>.Instance.GetUserInfo(uid, (APIManager.UserInfoContainer callback) =>
+		Singleton<APIManager>.Instance.GetUserInfo(uid, (APIManager.UserInfoContainer response) =>
 		{
 			Debug.Log("UserTasksManager:GetReward:GetUserInfo:Callback");
 
 			// Если запрос провалился
-			if (callback == null || callback.userInfo == null)
+			if (response == null || response.userInfo == null)
 			{
 				// Отправляем запрос еще раз
 				Singleton<APIManager>.Instance.Retry(this, attempt, () => GetReward(value, task_id, attempt + 1));
@@ -430,10 +430,10 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			if (response != null && response.userInfo != null && !string.IsNullOrEmpty(response.userInfo.user_id))
 			{
 				string firstStart = PlayerPrefs.GetString("PREFS_FIRST_START_DATE", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
-				DateTime firstStart2 = DateTime.Now;
-				DateTime.TryParseExact(firstStart, "dd.MM.yyyy HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out firstStart2);
+				DateTime firstStartDate = DateTime.Now;
+				DateTime.TryParseExact(firstStart, "dd.MM.yyyy HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out firstStartDate);
 
-				TimeSpan timeFromFirstStart = DateTime.Now - firstStart2;
+				TimeSpan timeFromFirstStart = DateTime.Now - firstStartDate;
 				if (timeFromFirstStart.TotalHours < 24 && response.userInfo.totalGames >= 1)
 				{
 					Singleton<APIManager>.Instance.AddToBalance(10, new APIManager.STransaction(1, 10, 9, 0, 0));
