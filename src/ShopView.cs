@@ -285,14 +285,14 @@ public class ShopView : MonoBehaviour, IView
     public void chargeBatteries()
     {        
         Singleton<GlobalContainer>.Instance.waitingView.SetBool("show", true);
-        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer response) => {
+        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer callback) => {
 
             Singleton<GlobalContainer>.Instance.waitingView.SetBool("show", false);
 
             int balance = 0;
-            if (response != null && response.userInfo != null)
+            if (callback != null && callback.userInfo != null)
             {
-                balance = response.userInfo.balance;
+                balance = callback.userInfo.balance;
             }
             else
             {
@@ -319,9 +319,9 @@ public class ShopView : MonoBehaviour, IView
 
         Singleton<GlobalContainer>.Instance.waitingView.SetBool("show", true);
 
-        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer response) => {
+        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer callback) => {
         Singleton<GlobalContainer>.Instance.waitingView.SetBool("show", false);
-        if (response == null || response.userInfo == null)
+        if (callback == null || callback.userInfo == null)
         {
             return;
         }
@@ -344,7 +344,7 @@ public class ShopView : MonoBehaviour, IView
         });
         });
 
-        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer response) => {});
+        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer callback) => {});
     }
 
     public void BuyLocation(GameObject obj)
@@ -397,14 +397,14 @@ public class ShopView : MonoBehaviour, IView
     public void ChargeP1()
     {
         waitingView.SetBool("show", true);
-        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer response) => {
+        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer callback) => {
 
             waitingView.SetBool("show", false);
 
             int balance = 0;
-            if (response != null && response.userInfo != null)
+            if (callback != null && callback.userInfo != null)
             {
-                balance = response.userInfo.balance;
+                balance = callback.userInfo.balance;
             }
             else
             {
@@ -428,8 +428,8 @@ public class ShopView : MonoBehaviour, IView
         infoBar.glassesImg.sprite = infoBar.glassesOnSprite;
         infoBar.indicatorsImg.sprite = infoBar.indicatorsOnSprite;
 
-        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer response) => { });
-        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer response) => { });
+        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer callback) => { });
+        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer callback) => { });
 
         if (Singleton<GlobalContainer>.Instance.shopViewController != null)
         {
@@ -447,9 +447,9 @@ public class ShopView : MonoBehaviour, IView
 
         waitingView.SetBool("show", true);
 
-        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer response) => {
+        Singleton<APIManager>.Instance.UpdateP1(5, (APIManager.UserInfoContainer callback) => {
             waitingView.SetBool("show", false);
-            if (response == null || response.userInfo == null)
+            if (callback == null || callback.userInfo == null)
             {
                 return;
             }
@@ -473,13 +473,13 @@ public class ShopView : MonoBehaviour, IView
     public void ChargeP2()
     {
         waitingView.SetBool("show", true);
-        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer response) => {
+        APIManager.Instance.GetUserInfo(Singleton<APIManager>.Instance.GetUserId(), (APIManager.UserInfoContainer callback) => {
 
             waitingView.SetBool("show", false);
             int balance = 0;
-            if (response != null && response.userInfo != null)
+            if (callback != null && callback.userInfo != null)
             {
-                balance = response.userInfo.balance;
+                balance = callback.userInfo.balance;
             }
             else
             {
@@ -500,9 +500,9 @@ public class ShopView : MonoBehaviour, IView
 
         waitingView.SetBool("show", true);
 
-        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer response) => {
+        Singleton<APIManager>.Instance.UpdateP2(5, (APIManager.UserInfoContainer callback) => {
             waitingView.SetBool("show", false);
-            if (response == null || response.userInfo == null)
+            if (callback == null || callback.userInfo == null)
             {
                 return;
             }
