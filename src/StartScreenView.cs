@@ -553,7 +553,7 @@ public class StartScreenView : MonoBehaviour, IView {
                 // run.
                 var firstDatetimeString = PlayerPrefs.GetString ("PREFS_FIRST_START_DATE", DateTime.Now.ToString ("dd.MM.yyyy HH:mm:ss"));
                 var firstDatetime = DateTime.Now;
-                DateTime.TryParseExact (firstDatetimeString, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.None, out firstDatetime);
+                var convertedFirstDt = DateTime.TryParseExact (firstDatetimeString, "dd.MM.yyyy HH:mm:ss", null, DateTimeStyles.None, out firstDatetime);
 
                 var timeSpan = DateTime.Now - firstDatetime;
                 var invitationTime = 24 * 60 * 60; // 24 hours

@@ -430,10 +430,10 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			if (response != null && response.userInfo != null && !string.IsNullOrEmpty(response.userInfo.user_id))
 			{
 				string firstStart = PlayerPrefs.GetString("PREFS_FIRST_START_DATE", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
-				DateTime firstStartDate = DateTime.Now;
-				DateTime.TryParseExact(firstStart, "dd.MM.yyyy HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out firstStartDate);
+				DateTime firstStart2 = DateTime.Now;
+				DateTime.TryParseExact(firstStart, "dd.MM.yyyy HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out firstStart2);
 
-				TimeSpan timeFromFirstStart = DateTime.Now - firstStartDate;
+				TimeSpan timeFromFirstStart = DateTime.Now - firstStart2;
 				if (timeFromFirstStart.TotalHours < 24 && response.userInfo.totalGames >= 1)
 				{
 					Singleton<APIManager>.Instance.AddToBalance(10, new APIManager.STransaction(1, 10, 9, 0, 0));
