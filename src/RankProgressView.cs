@@ -87,7 +87,7 @@ public class RankProgressView : MonoBehaviour, IView
     /// Shows the score change from this match; the sign decides the colour, and a gain gets a
     /// leading plus.
     /// </summary>
-    private void Instance_OnReceiveUserInfo(APIManager.UserInfoContainer arg0)
+    private void Instance_OnReceiveUserInfo(APIManager.UserInfoContainer response)
     {
         // Example: 1200 before and 1150 now gives -50, a loss.
         int difference = (Singleton<RankManager>.Instance.TotalScore - Singleton<RankManager>.Instance.preGameScore);

@@ -215,7 +215,7 @@ public class ShopView : MonoBehaviour, IView
     }
 
 
-    private void Instance_LocationUnlocked(int arg0)
+    private void Instance_LocationUnlocked(int locationId)
     {
         if (IsPresented == false)
         {
@@ -730,7 +730,7 @@ public class ShopView : MonoBehaviour, IView
         InAppPurchasing.PurchaseWithId("com.cylezo.world.fixieshide.golds_10");
     }
 
-    private void LoginFailedAlert_OnComplete(int obj)
+    private void LoginFailedAlert_OnComplete(int buttonIndex)
     {
         Application.Quit();
     }

@@ -50,7 +50,7 @@ public class UILocationSelectItem : MonoBehaviour {
     /// <summary>
     /// Takes the cost from the location list entry whose id matches apiId.
     /// </summary>
-    private void DataReceived(LocationsManager.LocationArray arg0) {
+    private void DataReceived(LocationsManager.LocationArray locations) {
         foreach(var loc in Singleton<LocationsManager>.Instance.Locations) {
             if (loc.id == apiId) {
                 this.cost = loc.value;

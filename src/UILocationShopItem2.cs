@@ -20,7 +20,7 @@ public class UILocationShopItem2 : MonoBehaviour
         }
     }
 
-    private void DataReceived(LocationsManager.LocationArray locationArray)
+    private void DataReceived(LocationsManager.LocationArray locations)
     {
         foreach (var item in Singleton<LocationsManager>.Instance.Locations)
         {
