@@ -52,7 +52,7 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
     {
     }
 
-    private void LoginFailedAlert_OnComplete(int buttonIndex)
+    private void LoginFailedAlert_OnComplete(int buttonIdx)
     {
         Application.Quit();
     }
@@ -93,9 +93,9 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         return MaxPlayersPerRoom;
     }
 
-    private void JerryAlert_OnComplete(int buttonIndex)
+    private void JerryAlert_OnComplete(int buttonIdx)
     {
-        if (buttonIndex == 0)
+        if (buttonIdx == 0)
         {
             jerryApply = jerryAvatar;
             PlayerAvatarLoaded();
@@ -289,7 +289,7 @@ public class PhotonManager : PhotonSingleton<PhotonManager>
         }
     }
 
-    private void PlayerDisconnectedManuallyAlert_OnComplete(int buttonIndex)
+    private void PlayerDisconnectedManuallyAlert_OnComplete(int buttonIdx)
     {
     }
 

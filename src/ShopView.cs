@@ -730,7 +730,7 @@ public class ShopView : MonoBehaviour, IView
         InAppPurchasing.PurchaseWithId("com.cylezo.world.fixieshide.golds_10");
     }
 
-    private void LoginFailedAlert_OnComplete(int buttonIndex)
+    private void LoginFailedAlert_OnComplete(int buttonIdx)
     {
         Application.Quit();
     }
