@@ -150,11 +150,11 @@ public class UserTasksManager : Singleton<UserTasksManager>
 			lastReceivedTasks = tasks;
 
 			// Setup cards
-			setupCards_step2(tasks, attempt);
+			setupCardsForTasks(tasks, attempt);
 		});
 	}
 
-	private void setupCards_step2(TaskCollection tasks, int attempt = 0)
+	private void setupCardsForTasks(TaskCollection tasks, int attempt = 0)
 	{
 		// If tasks empty
 		if (tasks == null || tasks.tasks == null || tasks.tasks.Length == 0)
@@ -552,7 +552,7 @@ public class UserTasksManager : Singleton<UserTasksManager>
 	{
 		if (buttonIdx == 0)
 		{
-			setupCards_step2(lastReceivedTasks);
+			setupCardsForTasks(lastReceivedTasks);
 		}
 	}
 
